@@ -303,7 +303,7 @@ public class GameSettingsManager : MonoBehaviour
                     // Создаем override binding с правильным путем
                     InputBinding overrideBinding = new InputBinding
                     {
-                        path = path
+                        overridePath = path
                     };
                     
                     // Восстанавливаем имя binding если оно было сохранено

@@ -455,7 +455,7 @@ namespace DialogueSystem.Core
                 GameObject buttonObj = Instantiate(ChoiceButtonPrefab, ChoiceButtonsParent);
 
                 // Настраиваем текст
-                var textComponent = buttonObj.GetComponentInChildren<TextMeshProUGUI>();
+                var textComponent = buttonObj.GetComponentInChildren<TextMeshProUGUI>(true);
                 if (textComponent != null)
                 {
                     textComponent.text = choice.Text;

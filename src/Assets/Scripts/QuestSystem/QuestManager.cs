@@ -49,6 +49,14 @@ namespace QuestSystem
             }
         }
 
+        private void Update()
+        {
+            if (_isQuestActive && _currentQuest.AutoCompleteOnReach)
+            {
+                CompleteQuestByInteraction();
+            }
+        }
+
         /// <summary>
         /// Начать новый квест
         /// </summary>

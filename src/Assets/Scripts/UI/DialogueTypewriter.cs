@@ -142,6 +142,7 @@ public class DialogueTypewriter : MonoBehaviour
         _currentCharIndex = _currentText.Length;
         _isTyping = false;
         _typingCoroutine = null;
+        _currentTextIndex++;
     }
     
     /// <summary>

@@ -69,8 +69,6 @@ namespace DialogueSystem.Components
 
         public override void StartDialogue(DialogueData dialogue)
         {
-            base.StartDialogue(dialogue);
-
             if (InputReferences != null)
             {
                 InputReferences.StartListening();
@@ -85,6 +83,8 @@ namespace DialogueSystem.Components
             {
                 PortraitPanel.SetActive(false);
             }
+
+            base.StartDialogue(dialogue);
         }
 
         public override void EndDialogue()
@@ -161,7 +161,7 @@ namespace DialogueSystem.Components
 
             if (SupportWaitTags && text.Contains("<wait"))
             {
-                yield return StartCoroutine(TypewriterWithTags(text, delay, sound, soundInterval));
+                yield return TypewriterWithTags(text, delay, sound, soundInterval);
                 yield break;
             }
 

@@ -107,7 +107,7 @@ namespace DialogueSystem.Components
                 return;
             }
 
-            if (!_isInDialogue)
+            if (!_isInDialogue && !ResetOnDialogueEnd)
             {
                 return;
             }

@@ -684,7 +684,7 @@ public class MenuManager : MonoBehaviour
             for (int i = 0; i < parent.bindings.Count; i++)
             {
                 InputBinding binding = parent.bindings[i];
-                if (binding.name == compositeName || binding.isPartOfComposite)
+                if (binding.name == compositeName && binding.isPartOfComposite)
                 {
                     _currentRebindingBindingIndex = i;
                     break;
@@ -711,6 +711,7 @@ public class MenuManager : MonoBehaviour
             var rebinding = action.PerformInteractiveRebinding()
                 .OnComplete(operation => OnRebindComplete(operation))
                 .OnCancel(operation => OnRebindCancel(operation))
+                .WithCancelingThrough("<Keyboard>/escape")
                 .WithTimeout(5.0f)
                 .Start();
         }
@@ -778,7 +779,7 @@ public class MenuManager : MonoBehaviour
         ClearBindingFromOtherActions(_currentRebindingAction, _currentRebindingBindingIndex, newPath);
         
         // Применяем новый биндинг - используем ApplyBindingOverride
-        _currentRebindingAction.ApplyBindingOverride(_currentRebindingBindingIndex, new InputBinding { path = newPath });
+        _currentRebindingAction.ApplyBindingOverride(_currentRebindingBindingIndex, new InputBinding { overridePath = newPath });
         
         // Обновляем текст на кнопке
         if (_currentRebindingText != null)
@@ -825,7 +826,7 @@ public class MenuManager : MonoBehaviour
                 if (!string.IsNullOrEmpty(currentPath) && currentPath == newPath)
                 {
                     Debug.Log($"[MenuManager] Очищаем биндинг {action.name}[{i}] (был: {currentPath})");
-                    action.ApplyBindingOverride(i, new InputBinding { path = "<NoPath>" });
+                    action.ApplyBindingOverride(i, new InputBinding { overridePath = "<NoPath>" });
                     
                     // Пытаемся обновить текст кнопки для этого действия
                     UpdateBindingTextForAction(action);
@@ -845,7 +846,7 @@ public class MenuManager : MonoBehaviour
             if (!string.IsNullOrEmpty(path) && path == newPath)
             {
                 Debug.Log($"[MenuManager] Очищаем биндинг {currentAction.name}[{i}] (был: {path})");
-                currentAction.ApplyBindingOverride(i, new InputBinding { path = "<NoPath>" });
+                currentAction.ApplyBindingOverride(i, new InputBinding { overridePath = "<NoPath>" });
                 UpdateBindingTextForAction(currentAction);
             }
         }
@@ -1239,7 +1240,7 @@ public class MenuManager : MonoBehaviour
                     string path = PlayerPrefs.GetString(key);
                     
                     // Создаём биндинг с загруженным путём
-                    var newBinding = new InputBinding { path = path };
+                    var newBinding = new InputBinding { overridePath = path };
                     
                     // Устанавливаем имя биндинга если есть
                     if (PlayerPrefs.HasKey(nameKey))
