@@ -121,11 +121,6 @@ public static partial class GameScene
 
     private static void BuildFightPause(FPSController fps, QuickMenuReturn menuReturn)
     {
-        // Сохранённые настройки: менеджер из меню живёт дальше, этот нужен, когда игра запущена прямо с этой сцены
-        GameSettingsManager settings = Kit.Object("GameSettings").AddComponent<GameSettingsManager>();
-        settings.AudioMixer = Kit.Mixer;
-        settings.InputActionAsset = Kit.Input;
-
         InGameSettingsManager pause = Kit.Object("PauseManager").AddComponent<InGameSettingsManager>();
         pause.AudioMixer = Kit.Mixer;
         pause.PlayerController = fps;

@@ -17,7 +17,9 @@ public static class MenuScene
         GameObject camera = Kit.Object("Main Camera", null, new Vector3(0f, 1.6f, -5f));
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
-        camera.AddComponent<MenuCameraMode>();
+        MenuCameraMode cameraMode = camera.AddComponent<MenuCameraMode>();
+        Kit.Set(cameraMode, "_minHorizontalAngle", -3f);
+        Kit.Set(cameraMode, "_maxHorizontalAngle", 3f);
 
         Transform canvas = Kit.Ui("Canvas", null).transform;
 

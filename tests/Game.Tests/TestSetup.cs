@@ -44,6 +44,10 @@ public abstract class SceneTest : IDisposable
 
     protected static GameObject Find(string name) => Host.Find(name);
 
+    protected static CanvasGroup Group(string name) => Find(name).GetComponent<CanvasGroup>();
+
+    protected static string Text(string name) => Find(name).GetComponent<TMPro.TMP_Text>().text;
+
     public void Dispose()
     {
         Host.Reset();
