@@ -20,9 +20,10 @@ public static partial class GameScene
         PlayerStats playerStats = Player.GetComponent<PlayerStats>();
         TextMeshProUGUI status = Kit.Text("WaveStatus", Canvas);
 
-        // Враги: скелет с оружием-триггером (EnemyWeaponDamage) и громила, чьё оружие бьёт через PlayerDamageReceiver
-        GameObject skeleton = EnemyPrefab("Skeleton", 100f, 10f, true, 1f);
-        GameObject brute = EnemyPrefab("SkeletonBrute", 150f, 1f, false, 0f);
+        // Враги: скелет с оружием-триггером (EnemyWeaponDamage), уклоняется, но не блокирует;
+        // громила блокирует, его оружие без EnemyWeaponDamage бьёт через PlayerDamageReceiver
+        GameObject skeleton = EnemyPrefab("Skeleton", 100f, 8f, true, 0f, 1f);
+        GameObject brute = EnemyPrefab("SkeletonBrute", 100f, 0.5f, false, 0.01f, 0.3f);
 
         // Точки спавна: две рабочие, одна выключена
         SpawnPoint west = SpawnPointAt("SpawnPointWest", new Vector3(-5f, 0f, -30f), true);
@@ -30,7 +31,7 @@ public static partial class GameScene
         SpawnPoint gate = SpawnPointAt("SpawnPointGate", new Vector3(0f, 0f, -36f), false);
 
         WaveData wave1 = Wave("Wave1", 1, 2, 2f, skeleton, Persistent(() => status.text = "Волна 1 отбита", () => playerStats.Heal(30f)));
-        WaveData wave2 = Wave("Wave2", 2, 3, 1.5f, brute, Persistent(() => status.text = "Волна 2 отбита"));
+        WaveData wave2 = Wave("Wave2", 2, 2, 1.5f, brute, Persistent(() => status.text = "Волна 2 отбита"));
 
         WaveManager waves = Kit.Object("WaveManager", null, new Vector3(0f, 0f, -26f)).AddComponent<WaveManager>();
         Kit.Set(waves, "_waves", new List<WaveData> { wave1, wave2 });
@@ -49,7 +50,7 @@ public static partial class GameScene
     }
 
     /// <summary>An enemy prefab: agent, stats, AI, sounds, animator, attack with its weapon, block, health, a trigger body.</summary>
-    private static GameObject EnemyPrefab(string name, float health, float damage, bool weaponDamage, float dodgeChance)
+    private static GameObject EnemyPrefab(string name, float health, float damage, bool weaponDamage, float blockChance, float dodgeChance)
     {
         GameObject enemy = Host.Prefab(name);
         enemy.tag = "Enemy";
@@ -66,7 +67,8 @@ public static partial class GameScene
         Kit.Set(stats, "_maxHealth", health);
         Kit.Set(stats, "_damage", damage);
         Kit.Set(stats, "_attackCooldown", 2f);
-        Kit.Set(stats, "_blockChance", 0.05f);
+        Kit.Set(stats, "_canBlock", blockChance > 0f);
+        Kit.Set(stats, "_blockChance", blockChance);
         Kit.Set(stats, "_blockCooldown", 5f);
         stats.OnHealthChanged = new UnityEvent();
         stats.OnDeath = new UnityEvent();

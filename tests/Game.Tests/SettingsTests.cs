@@ -59,24 +59,25 @@ public class SettingsTests : SceneTest
     }
 
     [Fact]
-    public void KeyButtonRebindsAMovePartClearsTheOldHolderAndTheGameUsesItAfterARestart()
+    public void KeyButtonRebindsItsMovePartClearsTheOldHolderAndTheGameUsesItAfterARestart()
     {
         OpenSettings();
-        Run("click ForwardKey\nwait 0.1");
+        Run("click BackwardKey\nwait 0.1");
         Assert.True(Find("RebindPanel").activeSelf);
-        Assert.Contains("Move/up", Text("RebindText"));
+        Assert.Contains("Move/down", Text("RebindText"));
 
         Run("tap <Keyboard>/e\nwait 0.1");
         Assert.False(Find("RebindPanel").activeSelf);
-        Assert.Equal("E", Text("ForwardKeyText"));
-        Assert.Equal("<Keyboard>/e", Effective("Player/Move", 1));
+        Assert.Equal("E", Text("BackwardKeyText"));
+        Assert.Equal("<Keyboard>/w", Effective("Player/Move", 1));
+        Assert.Equal("<Keyboard>/e", Effective("Player/Move", 2));
         Assert.Equal("<NoPath>", Effective("Player/Interact", 0));
         Run("click ApplyButton");
 
         Restart("Game");
-        Assert.Equal("<Keyboard>/e", Effective("Player/Move", 1));
+        Assert.Equal("<Keyboard>/e", Effective("Player/Move", 2));
         Run("press <Keyboard>/e\nwait 0.5\nrelease <Keyboard>/e");
-        Assert.True(Find("Player").transform.position.z > 1f);
+        Assert.True(Find("Player").transform.position.z < -1f);
     }
 
     [Fact]
