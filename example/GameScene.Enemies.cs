@@ -23,17 +23,17 @@ public static partial class GameScene
         // Враги: скелет с оружием-триггером (EnemyWeaponDamage), уклоняется, но не блокирует;
         // громила блокирует, его оружие без EnemyWeaponDamage бьёт через PlayerDamageReceiver
         GameObject skeleton = EnemyPrefab("Skeleton", 100f, 8f, true, 0f, 1f);
-        GameObject brute = EnemyPrefab("SkeletonBrute", 100f, 0.5f, false, 0.01f, 0.3f);
+        GameObject brute = EnemyPrefab("SkeletonBrute", 100f, 0.2f, false, 0.01f, 0.3f);
 
         // Точки спавна: две рабочие, одна выключена
-        SpawnPoint west = SpawnPointAt("SpawnPointWest", new Vector3(-5f, 0f, -30f), true);
-        SpawnPoint east = SpawnPointAt("SpawnPointEast", new Vector3(5f, 0f, -30f), true);
-        SpawnPoint gate = SpawnPointAt("SpawnPointGate", new Vector3(0f, 0f, -36f), false);
+        SpawnPoint west = SpawnPointAt("SpawnPointWest", new Vector3(-2f, 0f, -32f), true);
+        SpawnPoint east = SpawnPointAt("SpawnPointEast", new Vector3(2f, 0f, -32f), true);
+        SpawnPoint gate = SpawnPointAt("SpawnPointGate", new Vector3(0f, 0f, -38f), false);
 
         WaveData wave1 = Wave("Wave1", 1, 2, 2f, skeleton, Persistent(() => status.text = "Волна 1 отбита", () => playerStats.Heal(30f)));
         WaveData wave2 = Wave("Wave2", 2, 2, 1.5f, brute, Persistent(() => status.text = "Волна 2 отбита"));
 
-        WaveManager waves = Kit.Object("WaveManager", null, new Vector3(0f, 0f, -26f)).AddComponent<WaveManager>();
+        WaveManager waves = Kit.Object("WaveManager", null, new Vector3(0f, 0f, -24f)).AddComponent<WaveManager>();
         Kit.Set(waves, "_waves", new List<WaveData> { wave1, wave2 });
         Kit.Set(waves, "_spawnPoints", new List<SpawnPoint> { west, east, gate });
         Kit.Set(waves, "_autoStartNextWave", true);
@@ -46,7 +46,7 @@ public static partial class GameScene
 
         // Вход на арену запускает волны; выход за её пределы ставит их на паузу, возвращение снимает
         Zone("ArenaZone", new Vector3(0f, 1f, -15f), new Vector3(12f, 2f, 2f), true, Persistent(waves.StartWaves), null);
-        Zone("ArenaBounds", new Vector3(0f, 1f, -26f), new Vector3(24f, 2f, 20f), false, Persistent(waves.ResumeWave), Persistent(waves.PauseWave));
+        Zone("ArenaBounds", new Vector3(0f, 1f, -24f), new Vector3(24f, 2f, 32f), false, Persistent(waves.ResumeWave), Persistent(waves.PauseWave));
     }
 
     /// <summary>An enemy prefab: agent, stats, AI, sounds, animator, attack with its weapon, block, health, a trigger body.</summary>
@@ -80,9 +80,9 @@ public static partial class GameScene
         Kit.Set(controller, "_animator", animator);
         Kit.Set(controller, "_enemyStats", stats);
         Kit.Set(controller, "_chaseRange", 20f);
-        Kit.Set(controller, "_stopDistance", 2.5f);
-        Kit.Set(controller, "_attackDistance", 3f);
-        Kit.Set(controller, "_surroundRadius", 2.5f);
+        Kit.Set(controller, "_stopDistance", 2f);
+        Kit.Set(controller, "_attackDistance", 2.5f);
+        Kit.Set(controller, "_surroundRadius", 2.2f);
         Kit.Set(controller, "_dodgeChance", dodgeChance);
         Kit.Set(controller, "_footstepSounds", new[] { Clip(name + "Step1"), Clip(name + "Step2") });
         Kit.Set(controller, "_attackSounds", new[] { Clip(name + "Swing") });

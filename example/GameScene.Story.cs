@@ -31,8 +31,8 @@ public static partial class GameScene
         interacted.AddListener(armInteraction.InteractWith);
         Kit.Set(interaction, "_onObjectInteracted", interacted);
 
-        GameObject lantern = Solid("Lantern", new Vector3(2f, 1.5f, 2.5f), new Vector3(0.4f, 0.4f, 0.4f));
-        Interactable(lantern, "Подобрать фонарь", true, () => lantern.SetActive(false));
+        GameObject lantern = StoryBox("Lantern", new Vector3(2f, 1.5f, 2.5f), new Vector3(0.4f, 0.4f, 0.4f));
+        StoryInteractable(lantern, "Подобрать фонарь", true, () => lantern.SetActive(false));
 
         AdvancedDialogueManager dialogue = BuildDialogueWindow();
         Transform well = Kit.Object("OldWell", null, new Vector3(4f, 0f, 12f)).transform;
@@ -120,7 +120,7 @@ public static partial class GameScene
     private static void BuildElder(AdvancedDialogueManager manager, QuestData quest, Transform well)
     {
         // Старейшина прямо перед игроком: смотрит на восток, разговор по E, реакции на реплики, выдаёт задание
-        GameObject elder = Solid("Npc", new Vector3(0f, 0f, 3f), new Vector3(0.8f, 2f, 0.8f), new Vector3(0f, 1f, 0f));
+        GameObject elder = StoryBox("Npc", new Vector3(0f, 0f, 3f), new Vector3(0.8f, 2f, 0.8f), new Vector3(0f, 1f, 0f));
         elder.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
         QuestGiver questGiver = elder.AddComponent<QuestGiver>();
         Kit.Set(questGiver, "_quest", quest);
@@ -152,7 +152,7 @@ public static partial class GameScene
         talk.Dialogue = data;
         talk.DialogueManager = manager;
         talk.CooldownAfterDialogue = 5f;
-        Interactable(elder, "Поговорить со старейшиной", false, talk.StartDialogue);
+        StoryInteractable(elder, "Поговорить со старейшиной", false, talk.StartDialogue);
 
         DialogueCharacterActions actions = elder.AddComponent<DialogueCharacterActions>();
         actions.DialogueManager = manager;
@@ -171,7 +171,7 @@ public static partial class GameScene
     private static void BuildGuard(AdvancedDialogueManager manager)
     {
         // Стражник слева: заговаривает по своей клавише, когда игрок рядом
-        GameObject guard = Solid("Npc2", new Vector3(-4.5f, 0f, 8.5f), new Vector3(0.8f, 2f, 0.8f), new Vector3(0f, 1f, 0f));
+        GameObject guard = StoryBox("Npc2", new Vector3(-4.5f, 0f, 8.5f), new Vector3(0.8f, 2f, 0.8f), new Vector3(0f, 1f, 0f));
         guard.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
         var data = ScriptableObject.CreateInstance<DialogueData>();
         data.name = "GuardDialogue";
@@ -217,8 +217,8 @@ public static partial class GameScene
         Kit.Button("NoteCompleteButton", notePanel.transform, "Показать всё", typewriter.CompleteText);
         Kit.Button("NoteCloseButton", notePanel.transform, "Закрыть", typewriter.ClearText).onClick.AddListener(() => notePanel.SetActive(false));
         notePanel.SetActive(false);
-        GameObject note = Solid("Note", new Vector3(-3f, 1.3f, 2.5f), new Vector3(0.6f, 0.8f, 0.2f));
-        Interactable(note, "Прочитать записку", false, () => notePanel.SetActive(true), typewriter.ShowNextText);
+        GameObject note = StoryBox("Note", new Vector3(-3f, 1.3f, 2.5f), new Vector3(0.6f, 0.8f, 0.2f));
+        StoryInteractable(note, "Прочитать записку", false, () => notePanel.SetActive(true), typewriter.ShowNextText);
 
         // Табличка у дороги: текст печатается сам, когда игрок подходит; подсказка появляется и гаснет
         GameObject sign = Kit.Object("VillageSign", null, new Vector3(-5f, 0f, 2f));
@@ -255,7 +255,7 @@ public static partial class GameScene
     }
 
     /// <summary>An object with a box collider (the shape's centre local to it, at its middle by default).</summary>
-    private static GameObject Solid(string name, Vector3 position, Vector3 size, Vector3? center = null)
+    private static GameObject StoryBox(string name, Vector3 position, Vector3 size, Vector3? center = null)
     {
         GameObject go = Kit.Object(name, null, position);
         BoxCollider box = go.AddComponent<BoxCollider>();
@@ -265,7 +265,7 @@ public static partial class GameScene
     }
 
     /// <summary>Adds an InteractableObject with its prompt, pickup flag and event listeners.</summary>
-    private static void Interactable(GameObject go, string prompt, bool canPickup, params UnityAction[] onInteract)
+    private static void StoryInteractable(GameObject go, string prompt, bool canPickup, params UnityAction[] onInteract)
     {
         InteractableObject interactable = go.AddComponent<InteractableObject>();
         Kit.Set(interactable, "_interactionText", prompt);

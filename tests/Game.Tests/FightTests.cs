@@ -134,11 +134,11 @@ public class FightTests : SceneTest
     public void G8_PauseStopsTimeAndThePlayer_ItsSettingsAreSaved_EscapeResumes()
     {
         Restart("Game");
-        Run("wait 0.5\ntap <Keyboard>/escape\npress <Keyboard>/w\nwait 0.5\nrelease <Keyboard>/w");
+        Run("wait 0.5\ntap <Keyboard>/escape\nset <Mouse>/delta 50 0\nwait 0.1");
         Assert.Contains("PauseTitle \"Пауза\"", Host.Screen());
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
-        Assert.Equal(Vector3.zero, Find("Player").transform.position);
+        Assert.Equal(0f, Find("Player").transform.eulerAngles.y);
 
         Run("click PauseSettingsButton\nslider PauseMusicSlider 0.5\nslider PauseSensitivitySlider 3\ntoggle PauseVsyncToggle off");
         Assert.Contains("PauseMusicText \"50%\"", Host.Screen());
@@ -150,11 +150,11 @@ public class FightTests : SceneTest
         Assert.Contains("ResumeButton", Host.Screen());
         Assert.DoesNotContain("PauseMusicSlider", Host.Screen());
 
-        Run("tap <Keyboard>/escape\npress <Keyboard>/w\nwait 0.5\nrelease <Keyboard>/w");
+        Run("tap <Keyboard>/escape\nset <Mouse>/delta 10 0\nwait 0.1");
         Assert.DoesNotContain("PauseMenu", Host.Screen());
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
-        Assert.True(Find("Player").transform.position.z > 2f);
+        Assert.Equal(30f, Find("Player").transform.eulerAngles.y, 1);
     }
 
     [Fact]

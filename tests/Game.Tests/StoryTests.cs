@@ -13,6 +13,12 @@ using Xunit;
 
 public class StoryTests : SceneTest
 {
+    /// <summary>The dialogue system's static flag outlives an engine reset: a test left mid-dialogue must not block the next one.</summary>
+    public StoryTests()
+    {
+        DialogueEventManager.InvokeDialogueEnd(null);
+    }
+
     private static string Text(string name) => Find(name).GetComponent<TMP_Text>().text;
 
     private static float Alpha(string name) => Find(name).GetComponent<CanvasGroup>().alpha;
