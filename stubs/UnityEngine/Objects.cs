@@ -158,6 +158,7 @@ namespace UnityEngine
             }
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
+            Engine.FillSerializedFields(component);
             if (component is Transform newTransform)
             {
                 Engine.ReplaceTransform(this, newTransform);
@@ -333,6 +334,7 @@ namespace UnityEngine
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);
             instance.name = "";
+            Engine.FillSerializedFields(instance);
             if (Engine.building != null)
             {
                 Engine.pendingAssets.Add(instance);
@@ -1028,6 +1030,32 @@ namespace UnityEngine
                     {
                         yield return f;
                     }
+                }
+            }
+        }
+
+        /// <summary>As Unity's serializer does, a serialized field of a serializable class, list or array is never null.</summary>
+        internal static void FillSerializedFields(Object target)
+        {
+            if (IsEngineType(target.GetType()))
+            {
+                return;
+            }
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                Type type = f.FieldType;
+                if (f.GetValue(target) != null || f.IsInitOnly)
+                {
+                    continue;
+                }
+                if (type.IsArray)
+                {
+                    f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                }
+                else if (typeof(UnityEventBase).IsAssignableFrom(type) || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)
+                    || type.IsClass && !typeof(Object).IsAssignableFrom(type) && type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract)
+                {
+                    f.SetValue(target, Activator.CreateInstance(type));
                 }
             }
         }

@@ -15,7 +15,7 @@ public class EnemyTests : SceneTest
         foreach (var l in lines)
         {
             Host.Execute(l);
-            if (++n % 5 == 0 && Time.time > 40)
+            if (++n % 5 == 0)
             {
                 sb.AppendLine($"-- line {n} t={Time.time:0.0} player {Find("Player").transform.position} fwd {Find("Player").transform.forward} sword {Find("Sword").activeSelf} hp {Find("Player").GetComponent<PlayerStats>().CurrentHealth}");
                 foreach (var e in UnityEngine.Object.FindObjectsOfType<EnemyController>())

@@ -14,14 +14,7 @@ using Xunit;
 public class StoryTests : SceneTest
 {
     /// <summary>The dialogue system's static flag outlives an engine reset: a test left mid-dialogue must not block the next one.</summary>
-    public StoryTests()
-    {
-        DialogueEventManager.InvokeDialogueEnd(null);
-    }
-
-    private static string Text(string name) => Find(name).GetComponent<TMP_Text>().text;
-
-    private static float Alpha(string name) => Find(name).GetComponent<CanvasGroup>().alpha;
+    private static float Alpha(string name) => Group(name).alpha;
 
     private static float HeadYaw() => Find("NpcHead").transform.eulerAngles.y;
 

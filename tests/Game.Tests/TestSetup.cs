@@ -22,11 +22,15 @@ public abstract class SceneTest : IDisposable
         Restart(null);
     }
 
-    /// <summary>Starts the program again with the same saved data, as a second run would; loads the scene if named.</summary>
+    /// <summary>
+    /// Starts the program again with the same saved data, as a second run would (the scripts' static dialogue state
+    /// included); loads the scene if named.
+    /// </summary>
     protected void Restart(string scene)
     {
         Host.Reset();
         Kit.Forget();
+        DialogueSystem.Core.DialogueEventManager.InvokeDialogueEnd(null);
         Host.PersistentDataPath = DataPath;
         Scenes.Register();
         if (scene != null)
