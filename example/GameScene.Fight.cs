@@ -37,17 +37,9 @@ public static partial class GameScene
             ArmFrames("pickup", 12f, false, 6),
             ArmFrames("holding", 4f, true, 2),
         });
-        Arm.onAnimationStarted = new ArmAnimationEvent();
-        Arm.onAnimationEnded = new ArmAnimationEvent();
 
         // Игрок: здоровье и выносливость, урон, оружие, атака, блок, рывок
         PlayerStats stats = Player.AddComponent<PlayerStats>();
-        stats.OnHealthChanged = new UnityEvent();
-        stats.OnStaminaChanged = new UnityEvent();
-        stats.OnDeath = new UnityEvent();
-        stats.OnBlocked = new UnityEvent();
-        stats.OnStaminaExhausted = new UnityEvent();
-        stats.OnStaminaRecovered = new UnityEvent();
         Player.AddComponent<PlayerDamageReceiver>();
         WeaponSwitcher switcher = Player.AddComponent<WeaponSwitcher>();
         Kit.Set(switcher, "_inputActions", Kit.Input);
