@@ -9,7 +9,6 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Infinity = float.PositiveInfinity;
         public static readonly float Epsilon = float.Epsilon;
 
         public static float Sin(float f) { return (float)Math.Sin(f); }
@@ -25,8 +24,6 @@ namespace UnityEngine
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
         public static float Round(float f) { return (float)Math.Round(f); }
         public static int RoundToInt(float f) { return (int)Math.Round(f); }
-        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
 
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static int Min(int a, int b) { return a < b ? a : b; }
@@ -136,11 +133,6 @@ namespace UnityEngine
                 delta -= 360f;
             }
             return delta;
-        }
-
-        public static float LerpAngle(float a, float b, float t)
-        {
-            return a + DeltaAngle(a, b) * Clamp01(t);
         }
 
         public static float MoveTowards(float current, float target, float maxDelta)
@@ -582,69 +574,6 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public static Matrix4x4 identity
-        {
-            get
-            {
-                Matrix4x4 m = new Matrix4x4();
-                m.m00 = 1f;
-                m.m11 = 1f;
-                m.m22 = 1f;
-                m.m33 = 1f;
-                return m;
-            }
-        }
-
-        public float this[int row, int column]
-        {
-            get
-            {
-                switch (row + column * 4)
-                {
-                    case 0: return m00;
-                    case 1: return m10;
-                    case 2: return m20;
-                    case 3: return m30;
-                    case 4: return m01;
-                    case 5: return m11;
-                    case 6: return m21;
-                    case 7: return m31;
-                    case 8: return m02;
-                    case 9: return m12;
-                    case 10: return m22;
-                    case 11: return m32;
-                    case 12: return m03;
-                    case 13: return m13;
-                    case 14: return m23;
-                    case 15: return m33;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
-                }
-            }
-            set
-            {
-                switch (row + column * 4)
-                {
-                    case 0: m00 = value; break;
-                    case 1: m10 = value; break;
-                    case 2: m20 = value; break;
-                    case 3: m30 = value; break;
-                    case 4: m01 = value; break;
-                    case 5: m11 = value; break;
-                    case 6: m21 = value; break;
-                    case 7: m31 = value; break;
-                    case 8: m02 = value; break;
-                    case 9: m12 = value; break;
-                    case 10: m22 = value; break;
-                    case 11: m32 = value; break;
-                    case 12: m03 = value; break;
-                    case 13: m13 = value; break;
-                    case 14: m23 = value; break;
-                    case 15: m33 = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
-                }
-            }
-        }
-
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             Vector3 r = q * new Vector3(s.x, 0f, 0f);
@@ -665,104 +594,6 @@ namespace UnityEngine
             m.m23 = pos.z;
             m.m33 = 1f;
             return m;
-        }
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            return MultiplyPoint3x4(p) / w;
-        }
-
-        public Vector3 MultiplyPoint3x4(Vector3 p)
-        {
-            return new Vector3(
-                m00 * p.x + m01 * p.y + m02 * p.z + m03,
-                m10 * p.x + m11 * p.y + m12 * p.z + m13,
-                m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 v)
-        {
-            return new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
-        }
-
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-        {
-            Matrix4x4 m = new Matrix4x4();
-            for (int row = 0; row < 4; row++)
-            {
-                for (int col = 0; col < 4; col++)
-                {
-                    m[row, col] = a[row, 0] * b[0, col] + a[row, 1] * b[1, col] + a[row, 2] * b[2, col] + a[row, 3] * b[3, col];
-                }
-            }
-            return m;
-        }
-
-        // Gauss-Jordan elimination; a singular matrix gives the zero matrix, as in Unity.
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                float[,] a = new float[4, 8];
-                for (int i = 0; i < 4; i++)
-                {
-                    for (int j = 0; j < 4; j++)
-                    {
-                        a[i, j] = this[i, j];
-                    }
-                    a[i, i + 4] = 1f;
-                }
-                for (int c = 0; c < 4; c++)
-                {
-                    int pivot = c;
-                    for (int i = c + 1; i < 4; i++)
-                    {
-                        if (Math.Abs(a[i, c]) > Math.Abs(a[pivot, c]))
-                        {
-                            pivot = i;
-                        }
-                    }
-                    if (Math.Abs(a[pivot, c]) < 1E-12f)
-                    {
-                        return new Matrix4x4();
-                    }
-                    for (int j = 0; j < 8; j++)
-                    {
-                        float t = a[c, j];
-                        a[c, j] = a[pivot, j];
-                        a[pivot, j] = t;
-                    }
-                    float d = a[c, c];
-                    for (int j = 0; j < 8; j++)
-                    {
-                        a[c, j] /= d;
-                    }
-                    for (int i = 0; i < 4; i++)
-                    {
-                        if (i != c && a[i, c] != 0f)
-                        {
-                            float k = a[i, c];
-                            for (int j = 0; j < 8; j++)
-                            {
-                                a[i, j] -= k * a[c, j];
-                            }
-                        }
-                    }
-                }
-                Matrix4x4 m = new Matrix4x4();
-                for (int i = 0; i < 4; i++)
-                {
-                    for (int j = 0; j < 4; j++)
-                    {
-                        m[i, j] = a[i, j + 4];
-                    }
-                }
-                return m;
-            }
         }
     }
 
