@@ -1,5 +1,4 @@
-// The Game scene's enemies part as its scene file would hold it: the arena to the south (zones, wave manager, waves,
-// spawn points, enemy prefabs) and the world to the west (patrolling guards, escort, sign, wind, location spawner).
+// The Game scene's enemies part as its scene file would hold it: the arena to the south (zones, waves, spawn points, enemy prefabs) and the world to the west (guards, escort, sign, wind, spawner).
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -20,37 +19,35 @@ public static partial class GameScene
         PlayerStats playerStats = Player.GetComponent<PlayerStats>();
         TextMeshProUGUI status = Kit.Text("WaveStatus", Canvas);
 
-        // Враги: скелет с оружием-триггером (EnemyWeaponDamage), уклоняется, но не блокирует;
-        // громила блокирует, его оружие без EnemyWeaponDamage бьёт через PlayerDamageReceiver
-        GameObject skeleton = EnemyPrefab("Skeleton", 100f, 8f, true, 0f, 1f);
-        GameObject brute = EnemyPrefab("SkeletonBrute", 100f, 0.2f, false, 0.01f, 0.3f);
+        // Враги: скелет с оружием-триггером (EnemyWeaponDamage) окружает игрока и уклоняется, но не блокирует;
+        // громила идёт напрямую и блокирует, его оружие без EnemyWeaponDamage бьёт через PlayerDamageReceiver
+        GameObject skeleton = EnemyPrefab("Skeleton", 100f, 8f, true, 0f, 1f, true);
+        GameObject brute = EnemyPrefab("SkeletonBrute", 100f, 0.2f, false, 0.01f, 0.3f, false);
 
         // Точки спавна: две рабочие, одна выключена
-        SpawnPoint west = SpawnPointAt("SpawnPointWest", new Vector3(-2f, 0f, -32f), true);
-        SpawnPoint east = SpawnPointAt("SpawnPointEast", new Vector3(2f, 0f, -32f), true);
+        SpawnPoint west = SpawnPointAt("SpawnPointWest", new Vector3(-1f, 0f, -32f), true);
+        SpawnPoint east = SpawnPointAt("SpawnPointEast", new Vector3(1f, 0f, -32f), true);
         SpawnPoint gate = SpawnPointAt("SpawnPointGate", new Vector3(0f, 0f, -38f), false);
 
-        WaveData wave1 = Wave("Wave1", 1, 2, 2f, skeleton, Persistent(() => status.text = "Волна 1 отбита", () => playerStats.Heal(30f)));
-        WaveData wave2 = Wave("Wave2", 2, 2, 1.5f, brute, Persistent(() => status.text = "Волна 2 отбита"));
+        WaveData wave1 = WaveAsset("Wave1", 1, 2, 2f, skeleton, () => status.text = "Волна 1 отбита", () => playerStats.Heal(30f));
+        WaveData wave2 = WaveAsset("Wave2", 2, 2, 1.5f, brute, () => status.text = "Волна 2 отбита");
 
         WaveManager waves = Kit.Object("WaveManager", null, new Vector3(0f, 0f, -24f)).AddComponent<WaveManager>();
         Kit.Set(waves, "_waves", new List<WaveData> { wave1, wave2 });
         Kit.Set(waves, "_spawnPoints", new List<SpawnPoint> { west, east, gate });
         Kit.Set(waves, "_autoStartNextWave", true);
         Kit.Set(waves, "_delayBetweenWaves", 3f);
-        waves.OnWaveStarted = new UnityEvent<WaveData>();
         waves.OnWaveStarted.AddListener(_ => status.text = "Волна идёт");
-        waves.OnWaveCompleted = new UnityEvent<WaveData>();
-        waves.OnAllWavesCompleted = Persistent(() => status.text = "Арена пройдена");
+        waves.OnAllWavesCompleted.AddListener(() => status.text = "Арена пройдена");
         playerStats.OnDeath.AddListener(waves.StopWave);
 
         // Вход на арену запускает волны; выход за её пределы ставит их на паузу, возвращение снимает
-        Zone("ArenaZone", new Vector3(0f, 1f, -15f), new Vector3(12f, 2f, 2f), true, Persistent(waves.StartWaves), null);
-        Zone("ArenaBounds", new Vector3(0f, 1f, -24f), new Vector3(24f, 2f, 32f), false, Persistent(waves.ResumeWave), Persistent(waves.PauseWave));
+        TriggerZone("ArenaZone", new Vector3(0f, 1f, -15f), new Vector3(12f, 2f, 2f), true, Persistent(waves.StartWaves), null);
+        TriggerZone("ArenaBounds", new Vector3(0f, 1f, -24f), new Vector3(24f, 2f, 32f), false, Persistent(waves.ResumeWave), Persistent(waves.PauseWave));
     }
 
     /// <summary>An enemy prefab: agent, stats, AI, sounds, animator, attack with its weapon, block, health, a trigger body.</summary>
-    private static GameObject EnemyPrefab(string name, float health, float damage, bool weaponDamage, float blockChance, float dodgeChance)
+    private static GameObject EnemyPrefab(string name, float health, float damage, bool weaponDamage, float blockChance, float dodgeChance, bool surround)
     {
         GameObject enemy = Host.Prefab(name);
         enemy.tag = "Enemy";
@@ -70,25 +67,21 @@ public static partial class GameScene
         Kit.Set(stats, "_canBlock", blockChance > 0f);
         Kit.Set(stats, "_blockChance", blockChance);
         Kit.Set(stats, "_blockCooldown", 5f);
-        stats.OnHealthChanged = new UnityEvent();
-        stats.OnDeath = new UnityEvent();
-        stats.OnBlocked = new UnityEvent();
-        stats.OnBlockBroken = new UnityEvent();
-        stats.OnPlayerAttack = new UnityEvent();
 
         EnemyController controller = enemy.AddComponent<EnemyController>();
         Kit.Set(controller, "_animator", animator);
         Kit.Set(controller, "_enemyStats", stats);
-        Kit.Set(controller, "_chaseRange", 20f);
+        Kit.Set(controller, "_chaseRange", 25f);
         Kit.Set(controller, "_stopDistance", 2f);
         Kit.Set(controller, "_attackDistance", 2.5f);
+        Kit.Set(controller, "_canSurround", surround);
         Kit.Set(controller, "_surroundRadius", 2.2f);
         Kit.Set(controller, "_dodgeChance", dodgeChance);
-        Kit.Set(controller, "_footstepSounds", new[] { Clip(name + "Step1"), Clip(name + "Step2") });
-        Kit.Set(controller, "_attackSounds", new[] { Clip(name + "Swing") });
-        Kit.Set(controller, "_blockSounds", new[] { Clip(name + "Parry") });
-        Kit.Set(controller, "_damageSounds", new[] { Clip(name + "Hurt") });
-        Kit.Set(controller, "_deathSounds", new[] { Clip(name + "Death") });
+        Kit.Set(controller, "_footstepSounds", new[] { PlaceholderClip(name + "Step1"), PlaceholderClip(name + "Step2") });
+        Kit.Set(controller, "_attackSounds", new[] { PlaceholderClip(name + "Swing") });
+        Kit.Set(controller, "_blockSounds", new[] { PlaceholderClip(name + "Parry") });
+        Kit.Set(controller, "_damageSounds", new[] { PlaceholderClip(name + "Hurt") });
+        Kit.Set(controller, "_deathSounds", new[] { PlaceholderClip(name + "Death") });
 
         // Оружие перед врагом: выдвигается на время удара
         GameObject weapon = Kit.Object(name + "Weapon", enemy.transform, new Vector3(0.3f, 1.2f, 1.3f));
@@ -110,18 +103,17 @@ public static partial class GameScene
         Kit.Set(attack, "_enemyController", controller);
         Kit.Set(attack, "_testWeapon", weapon);
         Kit.Set(attack, "_weaponDamage", hitter);
-        attack.OnAttackStarted = Persistent(controller.PlayAttackAudio);
-        attack.OnAttackHit = new UnityEvent();
-        attack.OnAttackEnded = new UnityEvent();
+        attack.OnAttackStarted.AddListener(controller.PlayAttackAudio);
 
         EnemyBlock block = enemy.AddComponent<EnemyBlock>();
         Kit.Set(block, "_blockDuration", 1.5f);
         Kit.Set(block, "_enemyStats", stats);
         Kit.Set(block, "_enemyController", controller);
         Kit.Set(block, "_animator", animator);
-        block.OnBlockStarted = new UnityEvent();
-        block.OnBlockEnded = new UnityEvent();
-        block.OnBlockHit = new UnityEvent();
+
+        // При смерти удар и блок прерываются
+        stats.OnDeath.AddListener(attack.ForceStopAttack);
+        stats.OnDeath.AddListener(block.ForceStopBlock);
 
         EnemyHealth enemyHealth = enemy.AddComponent<EnemyHealth>();
         Kit.Set(enemyHealth, "_enemyStats", stats);
@@ -137,8 +129,8 @@ public static partial class GameScene
         sign.AddComponent<LookAtPlayer>();
 
         // Стражник обходит три точки и ждёт на каждой; второй марширует между двумя
-        Patrol("PatrolGuard", new Vector3(-22f, 0f, 6f), false, new Vector3(-22f, 0f, 10f), new Vector3(-28f, 0f, 10f), new Vector3(-28f, 0f, 6f));
-        Patrol("MarchGuard", new Vector3(-32f, 0f, 8f), true, new Vector3(-32f, 0f, 14f), new Vector3(-32f, 0f, 8f));
+        PatrolRoute("PatrolGuard", new Vector3(-22f, 0f, 6f), false, new Vector3(-22f, 0f, 10f), new Vector3(-28f, 0f, 10f), new Vector3(-28f, 0f, 6f));
+        PatrolRoute("MarchGuard", new Vector3(-32f, 0f, 8f), true, new Vector3(-32f, 0f, 14f), new Vector3(-32f, 0f, 8f));
 
         // Проводник ведёт игрока к лагерю, когда тот подходит к нему
         GameObject target = Kit.Object("EscortTarget", null, new Vector3(-33f, 0f, -1.5f));
@@ -147,10 +139,10 @@ public static partial class GameScene
         Animator guideAnimator = guide.AddComponent<Animator>();
         NpcEscort escort = guide.AddComponent<NpcEscort>();
         Kit.Set(escort, "walkSpeed", 2f);
-        Kit.Set(escort, "followDistance", 4f);
+        Kit.Set(escort, "followDistance", 5f);
         Kit.Set(escort, "targetPoint", target.transform);
         Kit.Set(escort, "animator", guideAnimator);
-        Zone("EscortZone", new Vector3(-18f, 1f, 0f), new Vector3(2f, 2f, 4f), true, Persistent(escort.StartEscort), null);
+        TriggerZone("EscortZone", new Vector3(-17.5f, 1f, 0f), new Vector3(2f, 2f, 4f), true, Persistent(escort.StartEscort), null);
 
         // Ветер толкает ящики, найденные по тегу
         WindController wind = Kit.Object("WindController", null, new Vector3(-24f, 0f, -8f)).AddComponent<WindController>();
@@ -159,15 +151,14 @@ public static partial class GameScene
         wind.WindDirection = Vector3.back;
         wind.MinIntervalRandom = 1f;
         wind.MaxIntervalRandom = 3f;
-        wind.MinWindForce = 10f;
-        wind.MaxWindForce = 20f;
-        wind.AffectedRigidbodies = new List<Rigidbody>();
+        wind.MinWindForce = 8f;
+        wind.MaxWindForce = 15f;
         for (int i = 0; i < 3; i++)
         {
             GameObject crate = Kit.Object("Crate" + (i + 1), null, new Vector3(-22f - 2f * i, 0.5f, -8f));
             crate.tag = "WindAffected";
             crate.AddComponent<BoxCollider>();
-            crate.AddComponent<Rigidbody>().mass = 5f;
+            crate.AddComponent<Rigidbody>();
         }
 
         // Лагерь: костёр ставит LocationSpawner
@@ -180,7 +171,7 @@ public static partial class GameScene
         });
     }
 
-    private static void Patrol(string name, Vector3 position, bool march, params Vector3[] points)
+    private static void PatrolRoute(string name, Vector3 position, bool march, params Vector3[] points)
     {
         GameObject guard = Kit.Object(name, null, position);
         guard.AddComponent<NavMeshAgent>();
@@ -203,7 +194,7 @@ public static partial class GameScene
         return point;
     }
 
-    private static WaveData Wave(string name, int number, int count, float delay, GameObject prefab, UnityEvent onComplete)
+    private static WaveData WaveAsset(string name, int number, int count, float delay, GameObject prefab, params UnityAction[] onComplete)
     {
         WaveData wave = ScriptableObject.CreateInstance<WaveData>();
         wave.name = name;
@@ -211,11 +202,11 @@ public static partial class GameScene
         Kit.Set(wave, "_enemyCount", count);
         Kit.Set(wave, "_spawnDelay", delay);
         Kit.Set(wave, "_enemyPrefab", prefab);
-        Kit.Set(wave, "_onWaveComplete", onComplete);
+        Kit.Set(wave, "_onWaveComplete", Persistent(onComplete));
         return wave;
     }
 
-    private static void Zone(string name, Vector3 position, Vector3 size, bool once, UnityEvent onEnter, UnityEvent onExit)
+    private static void TriggerZone(string name, Vector3 position, Vector3 size, bool once, UnityEvent onEnter, UnityEvent onExit)
     {
         GameObject zone = Kit.Object(name, null, position);
         BoxCollider box = zone.AddComponent<BoxCollider>();
@@ -223,11 +214,14 @@ public static partial class GameScene
         box.size = size;
         TriggerEvent trigger = zone.AddComponent<TriggerEvent>();
         Kit.Set(trigger, "oneTimeOnly", once);
-        Kit.Set(trigger, "onTriggerEnterEvent", onEnter ?? new UnityEvent());
-        Kit.Set(trigger, "onTriggerExitEvent", onExit ?? new UnityEvent());
+        Kit.Set(trigger, "onTriggerEnterEvent", onEnter);
+        if (onExit != null)
+        {
+            Kit.Set(trigger, "onTriggerExitEvent", onExit);
+        }
     }
 
-    private static AudioClip Clip(string name) => AudioClip.Create(name, 4410, 1, 44100, false);
+    private static AudioClip PlaceholderClip(string name) => AudioClip.Create(name, 4410, 1, 44100, false);
 
     /// <summary>A UnityEvent holding these calls (the scene file's persistent listeners).</summary>
     private static UnityEvent Persistent(params UnityAction[] calls)
