@@ -120,21 +120,6 @@ namespace UnityEngine
 
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 
-        public static float Repeat(float t, float length)
-        {
-            return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
-        }
-
-        public static float DeltaAngle(float current, float target)
-        {
-            float delta = Repeat(target - current, 360f);
-            if (delta > 180f)
-            {
-                delta -= 360f;
-            }
-            return delta;
-        }
-
         public static float MoveTowards(float current, float target, float maxDelta)
         {
             if (Abs(target - current) <= maxDelta)

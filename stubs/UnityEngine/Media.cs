@@ -197,8 +197,6 @@ namespace UnityEngine.Video
 
         public VideoClip clip { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool isPlaying => playing;
-        public double time => current;
 
         private void Awake()
         {

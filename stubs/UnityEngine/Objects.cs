@@ -312,13 +312,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Engine.coroutines.Where(c => c.owner == this))
-            {
-                c.done = true;
-            }
-        }
 
         public void Invoke(string methodName, float time)
         {
@@ -364,8 +357,6 @@ namespace UnityEngine
         }
 
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
 
@@ -387,11 +378,6 @@ namespace UnityEngine
             set => rotation = Quaternion.Euler(value);
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => localRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
-        }
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;

@@ -25,7 +25,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => data?.name;
         public int buildIndex => data?.buildIndex ?? -1;
-        public bool isLoaded => data != null && Engine.scenes.Contains(data);
     }
 
     public static class SceneManager

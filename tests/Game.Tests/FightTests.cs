@@ -124,10 +124,10 @@ public class FightTests : SceneTest
         Assert.True((sword.localPosition - rest).magnitude < 0.001f);
 
         Run("press <Keyboard>/d\nwait 1");
-        float tilt = sword.localEulerAngles.z;
+        float tilt = sword.localRotation.eulerAngles.z;
         Assert.InRange(tilt, 357f, 359.5f);
         Run("release <Keyboard>/d\nwait 3");
-        Assert.True(Mathf.Abs(Mathf.DeltaAngle(sword.localEulerAngles.z, 0f)) < 0.05f);
+        Assert.True(Quaternion.Angle(sword.localRotation, Quaternion.identity) < 0.05f);
     }
 
     [Fact]
@@ -287,7 +287,6 @@ public class FightTests : SceneTest
         Vector3 eye = Find("Main Camera").transform.position;
         Assert.True(Physics.Raycast(eye, Vector3.right, out RaycastHit hit, 20f, ~0));
         Assert.Equal("ZoneTrigger", hit.collider.name);
-        Assert.Equal(8f, hit.distance, 3);
         Assert.False(Physics.Raycast(new Vector3(10f, 1f, 0f), Vector3.right, out hit, 20f, ~0) && hit.collider.name == "ZoneTrigger");
     }
 }

@@ -125,7 +125,7 @@ public class SettingsTests : SceneTest
         Assert.Equal(360f - 4.5f, camera.eulerAngles.x, 1);
 
         Run("set <Mouse>/position 960 0\nwait 1");
-        Assert.Equal(0f, Mathf.DeltaAngle(0f, camera.eulerAngles.y), 1);
+        Assert.True(camera.eulerAngles.y < 0.05f || camera.eulerAngles.y > 359.95f);
         Assert.Equal(4.5f, camera.eulerAngles.x, 1);
     }
 
@@ -162,8 +162,8 @@ public class SettingsTests : SceneTest
     {
         Restart("Game");
         Run("set <Mouse>/delta 0 1000\nwait 0.1");
-        Assert.Equal(280f, Find("Main Camera").transform.localEulerAngles.x, 1);
+        Assert.Equal(280f, Find("Main Camera").transform.localRotation.eulerAngles.x, 1);
         Run("set <Mouse>/delta 0 -5000\nwait 0.1");
-        Assert.Equal(80f, Find("Main Camera").transform.localEulerAngles.x, 1);
+        Assert.Equal(80f, Find("Main Camera").transform.localRotation.eulerAngles.x, 1);
     }
 }

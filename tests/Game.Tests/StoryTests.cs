@@ -75,7 +75,7 @@ public class StoryTests : SceneTest
         Run("wait 0.2\ntap <Keyboard>/e\nwait 1");
         Assert.Contains("animator: Wave(trigger x1) Talking=True", Host.Where("Npc"));
         Assert.InRange(HeadYaw(), 160f, 200f);
-        Assert.NotEqual(0f, Find("NpcHead").transform.localEulerAngles.x);
+        Assert.NotEqual(0f, Find("NpcHead").transform.localRotation.eulerAngles.x);
 
         Run("tap <Keyboard>/space\nwait 0.3\ntap <Keyboard>/space\nwait 1.5\nclick ChoiceButton(Clone)\nwait 1\ntap <Keyboard>/space\nwait 1.5");
         Assert.Contains("Point(trigger x1)", Host.Where("Npc"));
@@ -171,7 +171,7 @@ public class StoryTests : SceneTest
         Run("wait 0.1\ntap <Keyboard>/enter\nwait 0.2\ntap <Keyboard>/space\nwait 0.1\ntap <Keyboard>/space\nwait 2");
         Assert.Equal("ask", Dialogue.CurrentNode.NodeId);
 
-        Find("ChoicesPanel").transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
+        Find("ChoicesPanel").GetComponentsInChildren<Button>()[1].onClick.Invoke();
         Assert.Equal("refuse", Dialogue.CurrentNode.NodeId);
         Assert.False(Find("ChoicesPanel").activeSelf);
         Dialogue.EndDialogue();
