@@ -343,7 +343,11 @@ namespace UnityEngine
             return text;
         }
 
-        private static string F(float v) => (v == 0f ? 0f : v).ToString("0.##", CultureInfo.InvariantCulture);
+        private static string F(float v)
+        {
+            float rounded = (float)Math.Round(v, 2);
+            return (rounded == 0f ? 0f : rounded).ToString("0.##", CultureInfo.InvariantCulture);
+        }
 
         /// <summary>Destroys every object and clears time, scenes, input and settings state (for tests).</summary>
         public static void Reset()
