@@ -64,13 +64,9 @@ namespace UnityEngine
             }
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false, null, null);
+        public static GameObject Instantiate(GameObject original, Transform parent) => Engine.Clone(original, parent, null, null);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, null, null);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, true, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, true, position, rotation);
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) => Engine.Clone(original, null, position, rotation);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
@@ -910,19 +906,8 @@ namespace UnityEngine
         }
 
         /// <summary>Instantiate: fresh components, serialized fields copied deep, references into the copy pointing at the copy.</summary>
-        internal static Object Clone(Object original, Transform parent, bool placed, Vector3? position, Quaternion? rotation)
+        internal static GameObject Clone(GameObject source, Transform parent, Vector3? position, Quaternion? rotation)
         {
-            if (original is ScriptableObject asset)
-            {
-                var copy = (ScriptableObject)Activator.CreateInstance(asset.GetType(), true);
-                var assetMap = new Dictionary<object, object> { [asset] = copy };
-                CopyFields(asset, copy, assetMap);
-                copy.name = asset.name + "(Clone)";
-                SendMessage(copy, "Awake");
-                SendMessage(copy, "OnEnable");
-                return copy;
-            }
-            GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>();
             SceneData target = parent != null ? parent.gameObject.scene : SceneForNew;
             GameObject clone = CloneObject(source, map, target);
@@ -938,7 +923,7 @@ namespace UnityEngine
             {
                 clone.transform.SetParent(parent, false);
             }
-            if (placed)
+            if (position.HasValue)
             {
                 clone.transform.position = position.Value;
                 clone.transform.rotation = rotation.Value;
@@ -947,12 +932,11 @@ namespace UnityEngine
             {
                 Awaken(clone);
             }
-            return (Object)map[original];
+            return clone;
         }
 
         private static GameObject CloneObject(GameObject source, Dictionary<object, object> map, SceneData scene)
         {
-            SceneData saved = building;
             var copy = new GameObject(source.name) { tag = source.tag, layer = source.layer };
             copy.scene?.roots.Remove(copy);
             copy.scene = scene;
