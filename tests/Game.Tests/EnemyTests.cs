@@ -12,7 +12,7 @@ public class EnemyTests : SceneTest
 {
     private static WaveManager Waves => Find("WaveManager").GetComponent<WaveManager>();
 
-    private static List<WaveData> WaveList => (List<WaveData>)Kit.Get(Waves, "_waves");
+    private static List<WaveData> WaveList => (List<WaveData>)Field(Waves, "_waves");
 
     private static PlayerStats Stats => Find("Player").GetComponent<PlayerStats>();
 
@@ -207,14 +207,14 @@ public class EnemyTests : SceneTest
         EnterArena();
         Run("wait 8");
         EnemyController first = Enemies[0].GetComponent<EnemyController>(), second = Enemies[1].GetComponent<EnemyController>();
-        Assert.Equal(0, Kit.Get(first, "_currentSlotIndex"));
-        Assert.Equal(1, Kit.Get(second, "_currentSlotIndex"));
+        Assert.Equal(0, Field(first, "_currentSlotIndex"));
+        Assert.Equal(1, Field(second, "_currentSlotIndex"));
         Assert.InRange(Angle(Find("Player").transform.forward, first.transform.position - PlayerAt), 0f, 10f);
         Assert.InRange(Angle(Find("Player").transform.forward, second.transform.position - PlayerAt), 20f, 100f);
 
         Kill(first.GetComponent<EnemyStats>());
         Run("press <Keyboard>/s\nwait 0.6\nrelease <Keyboard>/s\nwait 2");
-        Assert.Equal(0, Kit.Get(second, "_currentSlotIndex"));
+        Assert.Equal(0, Field(second, "_currentSlotIndex"));
         Assert.InRange(Angle(Find("Player").transform.forward, second.transform.position - PlayerAt), 0f, 20f);
         Assert.InRange(Flat(second.transform.position, PlayerAt), 1.9f, 2.05f);
     }
@@ -230,7 +230,7 @@ public class EnemyTests : SceneTest
         Assert.False(enemy.CanAttack);
         int attacks = Count("Начал атаку");
         float farthest = 0f;
-        for (int i = 0; i < 120 && (bool)Kit.Get(enemy, "_isBackingAway"); i++)
+        for (int i = 0; i < 120 && (bool)Field(enemy, "_isBackingAway"); i++)
         {
             Host.Step();
             farthest = Mathf.Max(farthest, Flat(enemy.transform.position, PlayerAt));

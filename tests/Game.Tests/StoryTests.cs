@@ -204,7 +204,7 @@ public class StoryTests : SceneTest
         Run("wait 0.1");
         InteractableObject note = Find("Note").GetComponent<InteractableObject>();
         int count = 0;
-        ((UnityEvent)Kit.Get(note, "_onInteract")).AddListener(() => count++);
+        ((UnityEvent)Field(note, "_onInteract")).AddListener(() => count++);
         note.Interact();
         note.Interact();
         Assert.Equal(1, count);

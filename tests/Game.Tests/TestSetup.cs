@@ -48,6 +48,9 @@ public abstract class SceneTest : IDisposable
 
     protected static GameObject Find(string name) => Host.Find(name);
 
+    /// <summary>A script's private field, read by name.</summary>
+    protected static object Field(object target, string field) => Kit.Field(target, field).GetValue(target);
+
     protected static CanvasGroup Group(string name) => Find(name).GetComponent<CanvasGroup>();
 
     protected static string Text(string name) => Find(name).GetComponent<TMPro.TMP_Text>().text;
