@@ -129,18 +129,10 @@ public static partial class GameScene
 
         pause.SettingsCanvasGroup = Kit.Window("PauseSettings", Canvas);
         Transform window = pause.SettingsCanvasGroup.transform;
-        pause.MusicVolumeSlider = Kit.Slider("PauseMusicSlider", window);
-        pause.MusicVolumeHandleImage = Kit.Image("PauseMusicHandle", pause.MusicVolumeSlider.transform, pause.HandleNormalSprite);
-        pause.MusicVolumeText = Kit.Text("PauseMusicText", window);
-        pause.SFXVolumeSlider = Kit.Slider("PauseSFXSlider", window);
-        pause.SFXVolumeHandleImage = Kit.Image("PauseSFXHandle", pause.SFXVolumeSlider.transform, pause.HandleNormalSprite);
-        pause.SFXVolumeText = Kit.Text("PauseSFXText", window);
-        pause.VoiceVolumeSlider = Kit.Slider("PauseVoiceSlider", window);
-        pause.VoiceVolumeHandleImage = Kit.Image("PauseVoiceHandle", pause.VoiceVolumeSlider.transform, pause.HandleNormalSprite);
-        pause.VoiceVolumeText = Kit.Text("PauseVoiceText", window);
-        pause.MouseSensitivitySlider = Kit.Slider("PauseSensitivitySlider", window);
-        pause.MouseSensitivityHandleImage = Kit.Image("PauseSensitivityHandle", pause.MouseSensitivitySlider.transform, pause.HandleNormalSprite);
-        pause.MouseSensitivityText = Kit.Text("PauseSensitivityText", window);
+        pause.MusicVolumeSlider = Kit.Slider("PauseMusic", window, pause.HandleNormalSprite, out pause.MusicVolumeHandleImage, out pause.MusicVolumeText);
+        pause.SFXVolumeSlider = Kit.Slider("PauseSFX", window, pause.HandleNormalSprite, out pause.SFXVolumeHandleImage, out pause.SFXVolumeText);
+        pause.VoiceVolumeSlider = Kit.Slider("PauseVoice", window, pause.HandleNormalSprite, out pause.VoiceVolumeHandleImage, out pause.VoiceVolumeText);
+        pause.MouseSensitivitySlider = Kit.Slider("PauseSensitivity", window, pause.HandleNormalSprite, out pause.MouseSensitivityHandleImage, out pause.MouseSensitivityText);
         pause.ResolutionDropdown = Kit.Dropdown("PauseResolutionDropdown", window);
         pause.FullscreenToggle = Kit.Toggle("PauseFullscreenToggle", window);
         pause.VsyncToggle = Kit.Toggle("PauseVsyncToggle", window);

@@ -91,19 +91,11 @@ public static class MenuScene
         menu.HandleNormalSprite = new Sprite("HandleNormal");
         menu.HandlePressedSprite = new Sprite("HandlePressed");
 
-        menu.MusicVolumeSlider = Kit.Slider("MusicSlider", window);
-        menu.MusicVolumeHandleImage = Kit.Image("MusicHandle", menu.MusicVolumeSlider.transform, menu.HandleNormalSprite);
-        menu.MusicVolumeText = Kit.Text("MusicText", window);
-        menu.SFXVolumeSlider = Kit.Slider("SFXSlider", window);
-        menu.SFXVolumeHandleImage = Kit.Image("SFXHandle", menu.SFXVolumeSlider.transform, menu.HandleNormalSprite);
-        menu.SFXVolumeText = Kit.Text("SFXText", window);
-        menu.VoiceVolumeSlider = Kit.Slider("VoiceSlider", window);
-        menu.VoiceVolumeHandleImage = Kit.Image("VoiceHandle", menu.VoiceVolumeSlider.transform, menu.HandleNormalSprite);
-        menu.VoiceVolumeText = Kit.Text("VoiceText", window);
+        menu.MusicVolumeSlider = Kit.Slider("Music", window, menu.HandleNormalSprite, out menu.MusicVolumeHandleImage, out menu.MusicVolumeText);
+        menu.SFXVolumeSlider = Kit.Slider("SFX", window, menu.HandleNormalSprite, out menu.SFXVolumeHandleImage, out menu.SFXVolumeText);
+        menu.VoiceVolumeSlider = Kit.Slider("Voice", window, menu.HandleNormalSprite, out menu.VoiceVolumeHandleImage, out menu.VoiceVolumeText);
 
-        menu.MouseSensitivitySlider = Kit.Slider("SensitivitySlider", window);
-        menu.MouseSensitivityHandleImage = Kit.Image("SensitivityHandle", menu.MouseSensitivitySlider.transform, menu.HandleNormalSprite);
-        menu.MouseSensitivityText = Kit.Text("SensitivityText", window);
+        menu.MouseSensitivitySlider = Kit.Slider("Sensitivity", window, menu.HandleNormalSprite, out menu.MouseSensitivityHandleImage, out menu.MouseSensitivityText);
 
         menu.ResolutionDropdown = Kit.Dropdown("ResolutionDropdown", window);
         menu.FullscreenToggle = Kit.Toggle("FullscreenToggle", window);
