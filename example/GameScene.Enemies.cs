@@ -42,8 +42,8 @@ public static partial class GameScene
         playerStats.OnDeath.AddListener(waves.StopWave);
 
         // Вход на арену запускает волны; выход за её пределы ставит их на паузу, возвращение снимает
-        TriggerZone("ArenaZone", new Vector3(0f, 1f, -15f), new Vector3(12f, 2f, 2f), true, Persistent(waves.StartWaves), null);
-        TriggerZone("ArenaBounds", new Vector3(0f, 1f, -24f), new Vector3(24f, 2f, 32f), false, Persistent(waves.ResumeWave), Persistent(waves.PauseWave));
+        TriggerZone("ArenaZone", new Vector3(0f, 1f, -15f), new Vector3(12f, 2f, 2f), true, Kit.Event(waves.StartWaves), null);
+        TriggerZone("ArenaBounds", new Vector3(0f, 1f, -24f), new Vector3(24f, 2f, 32f), false, Kit.Event(waves.ResumeWave), Kit.Event(waves.PauseWave));
     }
 
     /// <summary>An enemy prefab: agent, stats, AI, sounds, animator, attack with its weapon, block, health, a trigger body.</summary>
@@ -142,7 +142,7 @@ public static partial class GameScene
         Kit.Set(escort, "followDistance", 5f);
         Kit.Set(escort, "targetPoint", target.transform);
         Kit.Set(escort, "animator", guideAnimator);
-        TriggerZone("EscortZone", new Vector3(-17.5f, 1f, 0f), new Vector3(2f, 2f, 4f), true, Persistent(escort.StartEscort), null);
+        TriggerZone("EscortZone", new Vector3(-17.5f, 1f, 0f), new Vector3(2f, 2f, 4f), true, Kit.Event(escort.StartEscort), null);
 
         // Ветер толкает ящики, найденные по тегу
         WindController wind = Kit.Object("WindController", null, new Vector3(-24f, 0f, -8f)).AddComponent<WindController>();
@@ -202,7 +202,7 @@ public static partial class GameScene
         Kit.Set(wave, "_enemyCount", count);
         Kit.Set(wave, "_spawnDelay", delay);
         Kit.Set(wave, "_enemyPrefab", prefab);
-        Kit.Set(wave, "_onWaveComplete", Persistent(onComplete));
+        Kit.Set(wave, "_onWaveComplete", Kit.Event(onComplete));
         return wave;
     }
 
@@ -222,15 +222,4 @@ public static partial class GameScene
     }
 
     private static AudioClip PlaceholderClip(string name) => AudioClip.Create(name, 4410, 1, 44100, false);
-
-    /// <summary>A UnityEvent holding these calls (the scene file's persistent listeners).</summary>
-    private static UnityEvent Persistent(params UnityAction[] calls)
-    {
-        var unityEvent = new UnityEvent();
-        foreach (UnityAction call in calls)
-        {
-            unityEvent.AddListener(call);
-        }
-        return unityEvent;
-    }
 }

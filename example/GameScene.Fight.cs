@@ -1,7 +1,6 @@
 // The Game scene's fight part as its scene file would hold it: the player's stats, sword, block and dodge, the arm,
 // the HUD bars, the pause menu, the return to the menu, the scene loader with the death screen, and the forest zone.
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class GameScene
@@ -84,8 +83,8 @@ public static partial class GameScene
         zoneBox.isTrigger = true;
         zoneBox.size = new Vector3(4f, 2f, 6f);
         TriggerEvent zoneEvent = zone.AddComponent<TriggerEvent>();
-        Kit.Set(zoneEvent, "onTriggerEnterEvent", FightEvent(() => zoneFade.Open()));
-        Kit.Set(zoneEvent, "onTriggerExitEvent", FightEvent(() => zoneFade.Close()));
+        Kit.Set(zoneEvent, "onTriggerEnterEvent", Kit.Event(() => zoneFade.Open()));
+        Kit.Set(zoneEvent, "onTriggerExitEvent", Kit.Event(() => zoneFade.Close()));
 
         // Возврат в меню по клавише и загрузчик сцен для экрана гибели
         QuickMenuReturn menuReturn = Kit.Object("QuickMenuReturn").AddComponent<QuickMenuReturn>();
@@ -147,12 +146,5 @@ public static partial class GameScene
             sprites[i] = new Sprite($"Arm_{name}_{i}");
         }
         return new ArmAnimation { name = name, frameRate = frameRate, loop = loop, sprites = sprites };
-    }
-
-    private static UnityEvent FightEvent(UnityAction call)
-    {
-        var unityEvent = new UnityEvent();
-        unityEvent.AddListener(call);
-        return unityEvent;
     }
 }

@@ -158,12 +158,10 @@ public static partial class GameScene
         actions.DialogueManager = manager;
         actions.CharacterHead = characterHead;
         actions.Animator = animator;
-        var giveQuest = new UnityEvent();
-        giveQuest.AddListener(questGiver.GiveQuest);
         actions.Actions = new[]
         {
             new DialogueMessageAction { NodeId = "greet", AnimationTrigger = "Wave", BoolParameter = "Talking", BoolValue = true, LookAtTarget = PlayerCamera },
-            new DialogueMessageAction { NodeId = "quest", AnimationTrigger = "Point", LookAtTarget = well, OnExecute = giveQuest },
+            new DialogueMessageAction { NodeId = "quest", AnimationTrigger = "Point", LookAtTarget = well, OnExecute = Kit.Event(questGiver.GiveQuest) },
             new DialogueMessageAction { NodeId = "bye", BoolParameter = "Talking", BoolValue = false, LookAtTarget = PlayerCamera },
         };
     }
@@ -244,14 +242,8 @@ public static partial class GameScene
         zoneBox.size = new Vector3(3f, 3.4f, 4f);
         TriggerEvent zoneEvent = zone.AddComponent<TriggerEvent>();
         Kit.Set(zoneEvent, "oneTimeOnly", false);
-        var enter = new UnityEvent();
-        enter.AddListener(() => signText.gameObject.SetActive(true));
-        enter.AddListener(hintFader.FadeIn);
-        var exit = new UnityEvent();
-        exit.AddListener(() => signText.gameObject.SetActive(false));
-        exit.AddListener(hintFader.FadeOut);
-        Kit.Set(zoneEvent, "onTriggerEnterEvent", enter);
-        Kit.Set(zoneEvent, "onTriggerExitEvent", exit);
+        Kit.Set(zoneEvent, "onTriggerEnterEvent", Kit.Event(() => signText.gameObject.SetActive(true), hintFader.FadeIn));
+        Kit.Set(zoneEvent, "onTriggerExitEvent", Kit.Event(() => signText.gameObject.SetActive(false), hintFader.FadeOut));
     }
 
     /// <summary>An object with a box collider (the shape's centre local to it, at its middle by default).</summary>
@@ -270,11 +262,6 @@ public static partial class GameScene
         InteractableObject interactable = go.AddComponent<InteractableObject>();
         Kit.Set(interactable, "_interactionText", prompt);
         Kit.Set(interactable, "_canPickup", canPickup);
-        var onInteractEvent = new UnityEvent();
-        foreach (UnityAction call in onInteract)
-        {
-            onInteractEvent.AddListener(call);
-        }
-        Kit.Set(interactable, "_onInteract", onInteractEvent);
+        Kit.Set(interactable, "_onInteract", Kit.Event(onInteract));
     }
 }
