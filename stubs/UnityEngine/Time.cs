@@ -283,7 +283,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs commands, one a line, until the input ends or the game quits.</summary>
+        /// <summary>Runs commands, one a line, until the input ends or the game quits; then writes PlayerPrefs, as Unity does at quit.</summary>
         public static void Run(TextReader commands)
         {
             string line;
@@ -291,6 +291,7 @@ namespace UnityEngine
             {
                 Execute(line);
             }
+            PlayerPrefs.Save();
         }
 
         public static void Execute(string line)

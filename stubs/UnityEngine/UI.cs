@@ -29,10 +29,10 @@ namespace UnityEngine
 
     public static partial class Host
     {
-        /// <summary>The user clicks a Button: only where it is active, enabled, interactable and not under a blocking CanvasGroup.</summary>
-        public static bool Click(string name)
+        /// <summary>The user clicks a Button (the nth active one of that name): only where it is active, enabled, interactable and not under a blocking CanvasGroup.</summary>
+        public static bool Click(string name, int nth = 1)
         {
-            Button button = Reachable<Button>(name, true);
+            Button button = Reachable<Button>(name, true, nth);
             if (button == null)
             {
                 return false;
@@ -132,6 +132,9 @@ namespace UnityEngine
             string last = words.LastOrDefault() ?? "";
             switch (verb)
             {
+                case "click" when words.Length > 1 && int.TryParse(last, NumberStyles.Integer, CultureInfo.InvariantCulture, out int nth):
+                    Click(name, nth);
+                    break;
                 case "click" when rest.Length > 0:
                     Click(rest);
                     break;
@@ -155,7 +158,7 @@ namespace UnityEngine
                 case "toggle":
                 case "dropdown":
                 case "pointer":
-                    Console.WriteLine("usage: click NAME | slider NAME VALUE | toggle NAME on/off | dropdown NAME INDEX | pointer down/up/enter/exit NAME | screen");
+                    Console.WriteLine("usage: click NAME [N] | slider NAME VALUE | toggle NAME on/off | dropdown NAME INDEX | pointer down/up/enter/exit NAME | screen");
                     break;
                 default:
                     return;
@@ -164,9 +167,9 @@ namespace UnityEngine
         }
 
         /// <summary>The named object's component of type T if the user can reach it, else null after printing why not.</summary>
-        private static T Reachable<T>(string name, bool needsInteractable) where T : Behaviour
+        private static T Reachable<T>(string name, bool needsInteractable, int nth = 1) where T : Behaviour
         {
-            GameObject go = Find(name);
+            GameObject go = nth == 1 ? Find(name) : Engine.LiveObjects().Where(g => g.name == name).ElementAtOrDefault(nth - 1);
             T component = go?.GetComponent<T>();
             string why = go == null ? "not found"
                 : component == null ? $"no {typeof(T).Name}"

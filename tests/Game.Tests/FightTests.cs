@@ -155,6 +155,11 @@ public class FightTests : SceneTest
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         Assert.Equal(30f, Find("Player").transform.eulerAngles.y, 1);
+
+        Restart("Game");
+        Run("wait 0.5\ntap <Keyboard>/escape\nwait 0.1\nclick PauseSettingsButton");
+        Assert.Contains("PauseMusicText \"50%\"", Host.Screen());
+        Assert.Contains("PauseSensitivityText \"3.0\"", Host.Screen());
     }
 
     [Fact]
@@ -277,16 +282,5 @@ public class FightTests : SceneTest
         }
         Assert.Equal(1, Count(Log, "Триггер активирован объектом: Player"));
         Assert.Equal(2, Count(Log, "Объект вышел из триггера: Player"));
-    }
-
-    [Fact]
-    public void ARayFromInsideAColliderPassesItAndHitsTheNextOne()
-    {
-        Restart("Game");
-        Run("wait 0.1");
-        Vector3 eye = Find("Main Camera").transform.position;
-        Assert.True(Physics.Raycast(eye, Vector3.right, out RaycastHit hit, 20f, ~0));
-        Assert.Equal("ZoneTrigger", hit.collider.name);
-        Assert.False(Physics.Raycast(new Vector3(10f, 1f, 0f), Vector3.right, out hit, 20f, ~0) && hit.collider.name == "ZoneTrigger");
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -72,12 +73,21 @@ public class SettingsTests : SceneTest
         Assert.Equal("<Keyboard>/w", Effective("Player/Move", 1));
         Assert.Equal("<Keyboard>/e", Effective("Player/Move", 2));
         Assert.Equal("<NoPath>", Effective("Player/Interact", 0));
+
+        Run("click JumpKey\nwait 0.1\ntap <Keyboard>/k\nwait 0.2\nclick LeftKey\nwait 0.1\ntap <Keyboard>/k\nwait 0.1\nclick ForwardKey\nwait 0.1\ntap <Keyboard>/d\nwait 0.1");
+        Assert.Equal("<NoPath>", Effective("Player/Jump", 0));
+        Assert.Equal("<NOPATH>", Text("RightKeyText"));
         Run("click ApplyButton");
 
         Restart("Game");
         Assert.Equal("<Keyboard>/e", Effective("Player/Move", 2));
         Run("press <Keyboard>/e\nwait 0.5\nrelease <Keyboard>/e");
         Assert.True(Find("Player").transform.position.z < -1f);
+
+        OpenSettings();
+        Assert.Equal(new[] { "D", "E", "K", "<NOPATH>" }, new[] { "Forward", "Backward", "Left", "Right" }.Select(k => Text(k + "KeyText")));
+        Run("click ResetKeysButton");
+        Assert.Equal(new[] { "W", "S", "A", "D" }, new[] { "Forward", "Backward", "Left", "Right" }.Select(k => Text(k + "KeyText")));
     }
 
     [Fact]
@@ -136,15 +146,17 @@ public class SettingsTests : SceneTest
         PlayerPrefs.Save();
         Restart("Game");
         Transform player = Find("Player").transform;
-        Run("press <Keyboard>/w\nwait 1\nrelease <Keyboard>/w\nset <Mouse>/delta 20 0\nwait 0.1");
+        player.GetComponent<PlayerSettings>().SensitivityMultiplier = 2f;
+        Run("set <Mouse>/delta 10 0\nwait 0.05\npress <Keyboard>/w\nwait 1\nrelease <Keyboard>/w");
         Assert.InRange(player.position.z, 4.5f, 5.2f);
         Assert.Equal(10f, player.eulerAngles.y, 1);
 
         var fps = player.GetComponent<FPSController>();
         fps.SetEnabled(false);
         fps.SetLookEnabled(false);
+        float x = player.position.x;
         Run("press <Keyboard>/d\nset <Mouse>/delta 20 0\nwait 0.5\nrelease <Keyboard>/d");
-        Assert.Equal(0f, player.position.x, 2);
+        Assert.Equal(x, player.position.x, 2);
         Assert.Equal(10f, player.eulerAngles.y, 1);
 
         fps.SetEnabled(true);

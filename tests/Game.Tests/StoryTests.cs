@@ -77,7 +77,9 @@ public class StoryTests : SceneTest
         Assert.InRange(HeadYaw(), 160f, 200f);
         Assert.NotEqual(0f, Find("NpcHead").transform.localRotation.eulerAngles.x);
 
-        Run("tap <Keyboard>/space\nwait 0.3\ntap <Keyboard>/space\nwait 1.5\nclick ChoiceButton(Clone)\nwait 1\ntap <Keyboard>/space\nwait 1.5");
+        Run("tap <Keyboard>/space\nwait 1");
+        Assert.True(Quaternion.Angle(Find("NpcHead").transform.rotation, Quaternion.Euler(0f, 180f, 0f)) < 1f);
+        Run("tap <Keyboard>/space\nwait 1.5\nclick ChoiceButton(Clone)\nwait 1\ntap <Keyboard>/space\nwait 1.5");
         Assert.Contains("Point(trigger x1)", Host.Where("Npc"));
         Assert.InRange(HeadYaw(), 10f, 40f);
         Assert.True(QuestManager.Instance.IsQuestActiveById("old_well"));
@@ -171,7 +173,7 @@ public class StoryTests : SceneTest
         Run("wait 0.1\ntap <Keyboard>/enter\nwait 0.2\ntap <Keyboard>/space\nwait 0.1\ntap <Keyboard>/space\nwait 2");
         Assert.Equal("ask", Dialogue.CurrentNode.NodeId);
 
-        Find("ChoicesPanel").GetComponentsInChildren<Button>()[1].onClick.Invoke();
+        Run("click ChoiceButton(Clone) 2");
         Assert.Equal("refuse", Dialogue.CurrentNode.NodeId);
         Assert.False(Find("ChoicesPanel").activeSelf);
         Dialogue.EndDialogue();

@@ -202,6 +202,7 @@ namespace DialogueSystem.Core
             StartCoroutine(SkipDelayCoroutine());
 
             OnMessageEnd?.Invoke(_currentNode);
+            DialogueSystem.Core.DialogueEventManager.InvokeMessageEnd(_currentNode);
         }
 
         protected virtual System.Collections.IEnumerator SkipDelayCoroutine()

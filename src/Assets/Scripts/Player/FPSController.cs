@@ -50,10 +50,19 @@ public class FPSController : MonoBehaviour
 
     private void Start()
     {
-        // Начальная чувствительность из настроек, если её ещё не задали через SetSensitivity
+        // Начальная чувствительность из PlayerSettings игрока (или из настроек), если её ещё не задали через SetSensitivity
         if (!_hasSensitivity)
         {
-            _sensitivity = Settings.MouseSensitivity;
+            PlayerSettings playerSettings = GetComponent<PlayerSettings>();
+            if (playerSettings != null)
+            {
+                playerSettings.UpdateSensitivity();
+                _sensitivity = playerSettings.GetSensitivity();
+            }
+            else
+            {
+                _sensitivity = Settings.MouseSensitivity;
+            }
         }
     }
 

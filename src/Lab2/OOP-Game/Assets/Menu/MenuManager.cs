@@ -627,9 +627,10 @@ public class MenuManager : MonoBehaviour
                         InputBinding binding = parent.bindings[i];
                         Debug.Log($"[MenuManager] Биндинг {i}: name={binding.name}, composite={compositeName}, isPartOfComposite={binding.isPartOfComposite}");
                         
-                        if (binding.name == compositeName || binding.isPartOfComposite)
+                        if (binding.name == compositeName && binding.isPartOfComposite)
                         {
                             Debug.Log($"[MenuManager] Найден композитный биндинг: {binding.name}");
+                            text.text = FormatKeyName(binding.effectivePath).ToUpper();
                             return;
                         }
                     }
@@ -820,7 +821,7 @@ public class MenuManager : MonoBehaviour
             for (int i = 0; i < action.bindings.Count; i++)
             {
                 var binding = action.bindings[i];
-                string currentPath = binding.path;
+                string currentPath = binding.effectivePath;
                 
                 // Если найден такой же путь - очищаем его
                 if (!string.IsNullOrEmpty(currentPath) && currentPath == newPath)
@@ -841,7 +842,7 @@ public class MenuManager : MonoBehaviour
                 continue;
                 
             var binding = currentAction.bindings[i];
-            string path = binding.path;
+            string path = binding.effectivePath;
             
             if (!string.IsNullOrEmpty(path) && path == newPath)
             {
