@@ -291,7 +291,7 @@ public class EnemyTests : SceneTest
         Run("wait 0.4");
         Assert.Contains("[PlayerDamageReceiver] Наносим урон через EnemyStats: 0.2", Log);
         float hurt = 100f - Stats.CurrentHealth;
-        Assert.InRange(hurt, 2f, 4f);
+        Assert.Equal(0.2f, hurt, 3);
         Assert.Equal(hurt, Count("Наносим урон через EnemyStats") * 0.2f, 3);
 
         Run("press <Keyboard>/w\nwait 0.25\nrelease <Keyboard>/w");

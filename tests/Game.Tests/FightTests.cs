@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -82,6 +83,21 @@ public class FightTests : SceneTest
     }
 
     [Fact]
+    public void AttackAndSwitchStillWorkAfterTheirScriptsAreDisabledAndEnabledAgain()
+    {
+        Restart("Game");
+        Run("wait 0.6");
+        foreach (Behaviour script in new Behaviour[] { Find("Player").GetComponent<WeaponSwitcher>(), Find("Player").GetComponent<SimpleCombat>() })
+        {
+            script.enabled = false;
+            script.enabled = true;
+        }
+        Run("tap <Keyboard>/1\ntap <Mouse>/leftButton");
+        Assert.True(Find("Sword").activeSelf);
+        Assert.Contains("animator: Attack(trigger x1)", Host.Where("Sword"));
+    }
+
+    [Fact]
     public void G5_HoldingBlockWithTheSwordBlocksAndDrainsStamina()
     {
         Restart("Game");
@@ -96,6 +112,24 @@ public class FightTests : SceneTest
         Run("release <Keyboard>/q\nwait 0.1");
         Assert.False(Stats.IsBlocking);
         Assert.Contains("IsBlocking=False", Host.Where("Sword"));
+    }
+
+    [Fact]
+    public void BlockingKeepsTheWeaponSwitcherItIsGivenOnAnotherObject()
+    {
+        Restart("Game");
+        Run("wait 0.3");
+        GameObject player = Find("Player");
+        WeaponSwitcher hands = new GameObject("Hands").AddComponent<WeaponSwitcher>();
+        player.SetActive(false);
+        BlockingSystem blocking = player.AddComponent<BlockingSystem>();
+        Kit.Set(blocking, "_inputActions", Kit.Input);
+        Kit.Set(blocking, "_weaponSwitcher", hands);
+        player.SetActive(true);
+        Run("wait 0.1");
+        hands.EquipSword();
+        Run("press <Keyboard>/q\nwait 0.1");
+        Assert.True(Stats.IsBlocking);
     }
 
     [Fact]
@@ -131,6 +165,17 @@ public class FightTests : SceneTest
     }
 
     [Fact]
+    public void TheSwordTiltsAndReturnsToItsOwnRestRotation()
+    {
+        Restart("Game");
+        Transform sword = Find("Sword").transform;
+        Quaternion rest = Quaternion.Euler(20f, 0f, 0f);
+        sword.localRotation = rest;
+        Run("wait 0.3\ntap <Keyboard>/1\npress <Keyboard>/d\nwait 1\nrelease <Keyboard>/d\nwait 3");
+        Assert.True(Quaternion.Angle(sword.localRotation, rest) < 0.05f);
+    }
+
+    [Fact]
     public void G8_PauseStopsTimeAndThePlayer_ItsSettingsAreSaved_EscapeResumes()
     {
         Restart("Game");
@@ -160,6 +205,17 @@ public class FightTests : SceneTest
         Run("wait 0.5\ntap <Keyboard>/escape\nwait 0.1\nclick PauseSettingsButton");
         Assert.Contains("PauseMusicText \"50%\"", Host.Screen());
         Assert.Contains("PauseSensitivityText \"3.0\"", Host.Screen());
+    }
+
+    [Fact]
+    public void ClosePauseOnItsOwnKeyResumesOnceTheMinimumPauseHasPassed()
+    {
+        Restart("Game");
+        var pause = Find("PauseManager").GetComponent<InGameSettingsManager>();
+        pause.ClosePauseAction.action.ApplyBindingOverride(0, new InputBinding { overridePath = "<Keyboard>/backspace" });
+        Run("wait 0.5\ntap <Keyboard>/escape\nwait 0.5\ntap <Keyboard>/backspace");
+        Assert.False(pause.IsPaused);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]

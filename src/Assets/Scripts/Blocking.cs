@@ -27,7 +27,10 @@ public sealed class BlockingSystem : MonoBehaviour
     private void Awake()
     {
         _playerStats = GetComponent<PlayerStats>();
-        _weaponSwitcher = GetComponent<WeaponSwitcher>();
+        if (_weaponSwitcher == null)
+        {
+            _weaponSwitcher = GetComponent<WeaponSwitcher>();
+        }
 
         if (_inputActions != null)
         {
@@ -47,7 +50,7 @@ public sealed class BlockingSystem : MonoBehaviour
 
     private void OnDisable()
     {
-        _inputActions?.Disable();
+        _blockAction?.Disable();
         if (_blockAction != null)
         {
             _blockAction.performed -= OnBlockStarted;

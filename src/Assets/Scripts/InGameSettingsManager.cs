@@ -258,7 +258,7 @@ public class InGameSettingsManager : MonoBehaviour
         if (_isPaused)
         {
             // Проверяем, прошло ли достаточно времени с момента открытия паузы
-            float timeSincePause = Time.time - _pauseOpenTime;
+            float timeSincePause = Time.realtimeSinceStartup - _pauseOpenTime;
             if (timeSincePause < MIN_PAUSE_DURATION)
             {
                 Debug.Log($"[InGameSettingsManager] Закрытие заблокировано, прошло {timeSincePause:F3}с (мин. {MIN_PAUSE_DURATION}с)");
@@ -340,7 +340,7 @@ public class InGameSettingsManager : MonoBehaviour
         if (_isPaused) return;
 
         _isPaused = true;
-        _pauseOpenTime = Time.time; // Запоминаем время открытия паузы
+        _pauseOpenTime = Time.realtimeSinceStartup; // Запоминаем время открытия паузы
         _previousTimeScale = Time.timeScale;
 
         // Замедляем время, если нужно
@@ -723,7 +723,7 @@ public class InGameSettingsManager : MonoBehaviour
             {
                 bool isFullscreen = GameSettingsManager.Instance != null
                     ? GameSettingsManager.Instance.GetFullscreen()
-                    : true;
+                    : Screen.fullScreen;
                 FullscreenToggle.isOn = isFullscreen;
             }
 
@@ -732,7 +732,7 @@ public class InGameSettingsManager : MonoBehaviour
             {
                 bool vsync = GameSettingsManager.Instance != null
                     ? GameSettingsManager.Instance.GetVSync()
-                    : true;
+                    : QualitySettings.vSyncCount > 0;
                 VsyncToggle.isOn = vsync;
             }
 

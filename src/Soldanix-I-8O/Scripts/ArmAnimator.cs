@@ -116,7 +116,7 @@ public sealed class ArmAnimator : MonoBehaviour
             return;
         }
         
-        if (_currentAnimation != null && _currentAnimation.name == animation.name)
+        if (_isPlaying && _currentAnimation != null && _currentAnimation.name == animation.name)
         {
             return;
         }

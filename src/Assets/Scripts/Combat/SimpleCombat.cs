@@ -40,7 +40,6 @@ public class SimpleCombat : MonoBehaviour
             else
             {
                 Debug.Log($"[SimpleCombat] Attack action найден: {_attackAction.name}");
-                _attackAction.performed += OnAttack;
             }
         }
         else
@@ -54,12 +53,15 @@ public class SimpleCombat : MonoBehaviour
         Debug.Log("[SimpleCombat] OnEnable: включаю Input Actions");
         _inputActions?.Enable();
         if (_attackAction != null)
+        {
+            _attackAction.performed += OnAttack;
             Debug.Log($"[SimpleCombat] Attack action status: {_attackAction.enabled}, bindings: {_attackAction.bindings.Count}");
+        }
     }
     
     private void OnDisable()
     {
-        _inputActions?.Disable();
+        _attackAction?.Disable();
         if (_attackAction != null)
             _attackAction.performed -= OnAttack;
     }

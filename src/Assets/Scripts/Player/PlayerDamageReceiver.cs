@@ -10,8 +10,10 @@ public sealed class PlayerDamageReceiver : MonoBehaviour
     [Header("Settings")]
     [SerializeField] private bool _useTag = true;
     [SerializeField] private string _enemyWeaponTag = "EnemyWeapon";
+    [SerializeField] private float _damageCooldown = 1f;
     
     private CharacterController _characterController;
+    private float _nextDamageTime;
     
     private void Awake()
     {
@@ -42,6 +44,11 @@ public sealed class PlayerDamageReceiver : MonoBehaviour
                 var enemyStats = hit.collider.GetComponentInParent<EnemyStats>();
                 if (enemyStats != null)
                 {
+                    if (Time.time < _nextDamageTime)
+                    {
+                        return;
+                    }
+                    _nextDamageTime = Time.time + _damageCooldown;
                     Debug.Log($"[PlayerDamageReceiver] Наносим урон через EnemyStats: {enemyStats.Damage}");
                     playerStats.TakeDamage(enemyStats.Damage, hit.gameObject);
                 }

@@ -69,7 +69,7 @@ public sealed class SwordSway : MonoBehaviour
         float horizontalInput = Input.GetAxis("Horizontal");
         float tiltZ = -horizontalInput * _tiltAmount;
         
-        Quaternion targetRotation = Quaternion.Euler(0f, 0f, tiltZ);
+        Quaternion targetRotation = _originalRotation * Quaternion.Euler(0f, 0f, tiltZ);
         transform.localRotation = Quaternion.Lerp(
             transform.localRotation, 
             targetRotation, 

@@ -23,21 +23,21 @@ public sealed class WeaponSwitcher : MonoBehaviour
         if (_inputActions != null)
         {
             _switchAction = _inputActions.FindAction("Player/SwitchWeapon", throwIfNotFound: false);
-            if (_switchAction != null)
-            {
-                _switchAction.performed += OnSwitchPerformed;
-            }
         }
     }
     
     private void OnEnable()
     {
         _inputActions?.Enable();
+        if (_switchAction != null)
+        {
+            _switchAction.performed += OnSwitchPerformed;
+        }
     }
     
     private void OnDisable()
     {
-        _inputActions?.Disable();
+        _switchAction?.Disable();
         if (_switchAction != null)
         {
             _switchAction.performed -= OnSwitchPerformed;

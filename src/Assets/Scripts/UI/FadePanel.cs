@@ -18,6 +18,7 @@ public class FadePanel : MonoBehaviour
     private bool isFading = false;
     private bool isOpening = false;
     private float fadeTimer = 0f;
+    private float currentDuration = 0f;
     private float startAlpha = 0f;
     private float targetAlpha = 0f;
     
@@ -45,10 +46,7 @@ public class FadePanel : MonoBehaviour
         // Включаем объект (сначала прозрачный)
         canvasGroup.gameObject.SetActive(true);
         
-        if (duration > 0)
-        {
-            fadeDuration = duration;
-        }
+        currentDuration = duration > 0 ? duration : fadeDuration;
         
         isFading = true;
         isOpening = true;
@@ -67,10 +65,7 @@ public class FadePanel : MonoBehaviour
     /// <param name="duration">Время закрытия (если не указано - используется fadeDuration)</param>
     public void Close(float duration = -1f)
     {
-        if (duration > 0)
-        {
-            fadeDuration = duration;
-        }
+        currentDuration = duration > 0 ? duration : fadeDuration;
         
         isFading = true;
         isOpening = false;
@@ -123,7 +118,7 @@ public class FadePanel : MonoBehaviour
             return;
         
         fadeTimer += Time.deltaTime;
-        float t = Mathf.Clamp01(fadeTimer / fadeDuration);
+        float t = Mathf.Clamp01(fadeTimer / currentDuration);
         
         // Применяем кривую анимации
         if (fadeCurve != null && fadeCurve.length > 0)
@@ -135,7 +130,7 @@ public class FadePanel : MonoBehaviour
         canvasGroup.alpha = Mathf.Lerp(startAlpha, targetAlpha, t);
         
         // Проверяем завершение анимации
-        if (t >= 1f)
+        if (fadeTimer >= currentDuration)
         {
             isFading = false;
             canvasGroup.alpha = targetAlpha;
