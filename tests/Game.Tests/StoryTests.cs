@@ -52,9 +52,11 @@ public class StoryTests : SceneTest
         Assert.Equal("Здравствуй, путник.", Text("DialogueText"));
         Run("wait 0.5");
         Assert.Equal("Здравствуй, путник.", Text("DialogueText"));
+        Run("wait 0.5");
+        Assert.StartsWith("Здравствуй, путник. Д", Text("DialogueText"));
 
         Run("tap <Keyboard>/space\nwait 0.3");
-        Assert.Equal("Здравствуй, путник.<wait> Давно у нас не было гостей.", Text("DialogueText"));
+        Assert.Equal("Здравствуй, путник. Давно у нас не было гостей.", Text("DialogueText"));
         Run("tap <Keyboard>/space\nwait 1.5");
         Assert.Equal(new[] { "Помогу", "Не сейчас" }, Find("ChoicesPanel").GetComponentsInChildren<TMP_Text>().Select(t => t.text));
 
@@ -76,6 +78,13 @@ public class StoryTests : SceneTest
         Assert.Contains("animator: Wave(trigger x1) Talking=True", Host.Where("Npc"));
         Assert.InRange(HeadYaw(), 160f, 200f);
         Assert.NotEqual(0f, Find("NpcHead").transform.localRotation.eulerAngles.x);
+        float tilt = 0f;
+        for (int i = 0; i < 6; i++)
+        {
+            Run("wait 0.05");
+            tilt = Mathf.Max(tilt, Mathf.Abs((Find("NpcHead").transform.localRotation.eulerAngles.x + 180f) % 360f - 180f));
+        }
+        Assert.InRange(tilt, 0.5f, 5f);
 
         Run("tap <Keyboard>/space\nwait 1");
         Assert.True(Quaternion.Angle(Find("NpcHead").transform.rotation, Quaternion.Euler(0f, 180f, 0f)) < 1f);
@@ -192,11 +201,41 @@ public class StoryTests : SceneTest
     public void DialogueTrigger_TheGuardTalksOnItsKeyOnlyWithinReach()
     {
         Restart("Game");
+        DialogueTrigger trigger = Find("Npc2").GetComponent<DialogueTrigger>();
         Run("press <Keyboard>/a\nwait 0.9\nrelease <Keyboard>/a\ntap <Keyboard>/e\nwait 0.1");
         Assert.False(Find("DialogueWindow").activeSelf);
+        trigger.RequireTriggerEnter = true;
         Run("press <Keyboard>/w\nwait 1.2\nrelease <Keyboard>/w\ntap <Keyboard>/e\nwait 0.1");
+        Assert.False(Find("DialogueWindow").activeSelf);
+        trigger.RequireTriggerEnter = false;
+        Run("tap <Keyboard>/e\nwait 0.1");
         Assert.True(Find("DialogueWindow").activeSelf);
         Assert.Equal("Стражник", Text("SpeakerName"));
+
+        Dialogue.EndDialogue();
+        trigger.ResetTrigger();
+        trigger.StartNodeId = "guard_bye";
+        Run("tap <Keyboard>/e\nwait 0.1");
+        Assert.True(Find("DialogueWindow").activeSelf);
+        Assert.True(DialogueEventManager.IsDialogueRunning);
+    }
+
+    [Fact]
+    public void DialogueNodes_AChoiceWhileTypingTypesOnlyTheNextNode_AContinueBeforeTheAutoAdvanceIsNotSkippedPast()
+    {
+        Restart("Game");
+        Find("Npc").GetComponent<DialogueInteraction>().StartDialogue();
+        Run("wait 0.1\ntap <Keyboard>/enter\nwait 0.2\ntap <Keyboard>/space\nwait 0.3\nclick ChoiceButton(Clone)\nwait 1.5");
+        Assert.Equal("Я найду его.", Text("DialogueText"));
+        Dialogue.EndDialogue();
+
+        var data = ScriptableObject.CreateInstance<DialogueData>();
+        data.Nodes.Add(new DialogueNode("one", "Стражник", "Раз.", "two") { AutoAdvanceTime = 1f });
+        data.Nodes.Add(new DialogueNode("two", "Стражник", "Два.", "three"));
+        data.Nodes.Add(new DialogueNode("three", "Стражник", "Три."));
+        Dialogue.StartDialogue(data);
+        Run("wait 0.7\ntap <Keyboard>/space\nwait 0.5");
+        Assert.Equal("two", Dialogue.CurrentNode.NodeId);
     }
 
     [Fact]

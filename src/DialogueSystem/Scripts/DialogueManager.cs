@@ -69,6 +69,7 @@ namespace DialogueSystem.Core
         protected DialogueData _currentDialogue;
         protected DialogueNode _currentNode;
         protected Coroutine _typewriterCoroutine;
+        private Coroutine _autoAdvanceCoroutine;
         protected bool _isTypewriterComplete = false;
         protected bool _isDialogueRunning = false;
         protected string _fullMessageText;
@@ -127,6 +128,8 @@ namespace DialogueSystem.Core
 
             _currentDialogue = dialogue;
             _isDialogueRunning = true;
+            _isWaitingForInput = false;
+            _isSkippingTypewriter = false;
 
             DialogueNode startNode = dialogue.GetNode(startNodeId);
             if (startNode == null)
@@ -137,6 +140,7 @@ namespace DialogueSystem.Core
             }
 
             OnDialogueStart?.Invoke();
+            DialogueSystem.Core.DialogueEventManager.InvokeDialogueStart(dialogue);
 
             NavigateToNode(startNode);
         }
@@ -193,7 +197,7 @@ namespace DialogueSystem.Core
             // Сразу отображаем весь текст
             if (MessageText != null && _currentNode != null)
             {
-                MessageText.text = _currentNode.MessageText;
+                MessageText.text = _fullMessageText;
             }
 
             _isTypewriterComplete = true;
@@ -309,6 +313,17 @@ namespace DialogueSystem.Core
         #region Node Navigation
         private void NavigateToNode(DialogueNode node)
         {
+            // Останавливаем печать и авто-переход прошлого узла
+            if (_typewriterCoroutine != null)
+            {
+                StopCoroutine(_typewriterCoroutine);
+            }
+
+            if (_autoAdvanceCoroutine != null)
+            {
+                StopCoroutine(_autoAdvanceCoroutine);
+            }
+
             // Проверяем на смену говорящего
             if (_currentNode == null || _currentNode.SpeakerName != node.SpeakerName)
             {
@@ -366,7 +381,7 @@ namespace DialogueSystem.Core
             // Если есть авто-переход, ждём указанное время и затем вызываем ContinueDialogue()
             if (node.AutoAdvanceTime > 0)
             {
-                StartCoroutine(AutoAdvanceCoroutine(node.AutoAdvanceTime));
+                _autoAdvanceCoroutine = StartCoroutine(AutoAdvanceCoroutine(node.AutoAdvanceTime));
             }
             // Иначе ждём ввода пользователя (обрабатывается в ContinueDialogue после печати)
         }
@@ -422,11 +437,11 @@ namespace DialogueSystem.Core
             }
 
             _isTypewriterComplete = true;
-            _typewriterCoroutine = null;
 
             // Небольшая задержка перед ожиданием ввода
             yield return new WaitForSeconds(AutoContinueDelay);
 
+            _typewriterCoroutine = null;
             _isWaitingForInput = true;
 
             OnMessageEnd?.Invoke(_currentNode);

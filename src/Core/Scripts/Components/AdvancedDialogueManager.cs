@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using DialogueSystem.Core;
 using TMPro;
 using UnityEngine;
@@ -87,6 +88,26 @@ namespace DialogueSystem.Components
             base.StartDialogue(dialogue);
         }
 
+        public override void StartDialogue(DialogueData dialogue, string startNodeId)
+        {
+            if (InputReferences != null)
+            {
+                InputReferences.StartListening();
+            }
+
+            if (DialogueWindow != null)
+            {
+                DialogueWindow.SetActive(true);
+            }
+
+            if (PortraitPanel != null)
+            {
+                PortraitPanel.SetActive(false);
+            }
+
+            base.StartDialogue(dialogue, startNodeId);
+        }
+
         public override void EndDialogue()
         {
             if (InputReferences != null)
@@ -117,13 +138,14 @@ namespace DialogueSystem.Components
                 return;
             }
 
-            _fullMessageText = node.MessageText;
+            // Полный текст без тегов <wait>: его показывает пропуск печати
+            _fullMessageText = SupportWaitTags ? Regex.Replace(node.MessageText, "<wait(=[^>]*)?>", "") : node.MessageText;
             MessageText.text = "";
 
             AudioClip sound = node.TypewriterSound ?? DefaultTypewriterSound;
             float speed = node.TypewriterSpeed;
 
-            _typewriterCoroutine = StartCoroutine(TypewriterCoroutine(_fullMessageText, speed, sound));
+            _typewriterCoroutine = StartCoroutine(TypewriterCoroutine(node.MessageText, speed, sound));
         }
 
         private void UpdatePortrait(string speakerName)
@@ -194,7 +216,6 @@ namespace DialogueSystem.Components
             }
 
             _isTypewriterComplete = true;
-            _typewriterCoroutine = null;
             _isSkippingTypewriter = false;
 
             if (MessageCompleteSound != null && TypewriterAudioSource != null)
@@ -204,6 +225,7 @@ namespace DialogueSystem.Components
 
             yield return new WaitForSeconds(AutoContinueDelay);
 
+            _typewriterCoroutine = null;
             _isWaitingForInput = true;
             OnMessageEnd?.Invoke(_currentNode);
 
@@ -238,8 +260,11 @@ namespace DialogueSystem.Components
                         {
                             yield return new WaitForSeconds(DefaultWaitTime);
                         }
+                        else
+                        {
+                            MessageText.text += tag;
+                        }
 
-                        MessageText.text += tag;
                         i = tagEnd + 1;
                         continue;
                     }
@@ -260,7 +285,6 @@ namespace DialogueSystem.Components
             }
 
             _isTypewriterComplete = true;
-            _typewriterCoroutine = null;
             _isSkippingTypewriter = false;
 
             if (MessageCompleteSound != null && TypewriterAudioSource != null)
@@ -270,6 +294,7 @@ namespace DialogueSystem.Components
 
             yield return new WaitForSeconds(AutoContinueDelay);
 
+            _typewriterCoroutine = null;
             _isWaitingForInput = true;
             OnMessageEnd?.Invoke(_currentNode);
 

@@ -58,6 +58,7 @@ namespace DialogueSystem.Components
         private bool _hasInitialRotation;
         private bool _isSpeaking;
         private float _shakeTimer;
+        private Quaternion _shakeOffset = Quaternion.identity;
 
         private void Awake()
         {
@@ -111,6 +112,10 @@ namespace DialogueSystem.Components
             {
                 return;
             }
+
+            // Снимаем тряску прошлого кадра, чтобы она не накапливалась
+            HeadBone.localRotation = HeadBone.localRotation * Quaternion.Inverse(_shakeOffset);
+            _shakeOffset = Quaternion.identity;
 
             if (LookAtTarget != null)
             {
@@ -231,7 +236,8 @@ namespace DialogueSystem.Components
             float shakeY = Mathf.Cos(_shakeTimer * ShakeFrequency * 0.5f) * ShakeAmplitude * 0.5f;
 
             Quaternion shakeRotation = Quaternion.Euler(shakeX, shakeY, 0);
-            HeadBone.localRotation = HeadBone.localRotation * Quaternion.Slerp(Quaternion.identity, shakeRotation, 1f - (_shakeTimer * ShakeDamping));
+            _shakeOffset = Quaternion.Slerp(Quaternion.identity, shakeRotation, 1f - (_shakeTimer * ShakeDamping));
+            HeadBone.localRotation = HeadBone.localRotation * _shakeOffset;
         }
 
         private void ReturnToDefault()

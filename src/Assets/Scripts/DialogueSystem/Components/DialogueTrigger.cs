@@ -71,13 +71,13 @@ namespace DialogueSystem.Components
                 return;
             }
             
-            // Проверяем расстояние до игрока, если Player есть
-            if (Player != null)
+            // Проверяем расстояние до игрока, если Player есть (при RequireTriggerEnter состояние задают OnTriggerEnter/Exit)
+            if (Player != null && !RequireTriggerEnter)
             {
                 float distance = Vector3.Distance(transform.position, Player.position);
                 _playerInRange = distance <= MaxInteractionDistance;
             }
-            else
+            else if (Player == null)
             {
                 _playerInRange = true; // Если Player не указан, триггер всегда активен
             }
