@@ -197,6 +197,7 @@ public static partial class GameScene
         skipper.SkipCutsceneAction = Kit.Action("UI/SkipCutscene");
         skipper.MinTimeBeforeSkip = 1f;
         skipper.OnCutsceneSkipped.AddListener(() => skipHint.gameObject.SetActive(false));
+        director.stopped += d => skipHint.gameObject.SetActive(false);
     }
 
     private static void BuildNoteAndSign()

@@ -24,6 +24,11 @@ public class CanvasGroupFader : MonoBehaviour
         {
             StopCoroutine(_fadeCoroutine);
         }
+        // Неактивный объект уже скрыт, а корутина на нём не запускается
+        if (!gameObject.activeInHierarchy)
+        {
+            return;
+        }
         _fadeCoroutine = StartCoroutine(FadeOutCoroutine());
     }
 

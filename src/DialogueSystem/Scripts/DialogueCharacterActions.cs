@@ -191,6 +191,7 @@ namespace DialogueSystem.Actions
             if (action.LookAtTarget != null && CharacterHead != null)
             {
                 CharacterHead.SetLookAtTarget(action.LookAtTarget);
+                CharacterHead.RotationSpeed = action.RotationSpeed;
                 Debug.Log($"[DialogueCharacterActions] Установлена цель для взгляда: {action.LookAtTarget.name}");
             }
 

@@ -409,7 +409,7 @@ namespace DialogueSystem.Core
             MessageText.text = "";
 
             // Получаем звук печати
-            AudioClip sound = node.TypewriterSound ?? DefaultTypewriterSound;
+            AudioClip sound = node.TypewriterSound != null ? node.TypewriterSound : DefaultTypewriterSound;
             float speed = node.TypewriterSpeed;
 
             _typewriterCoroutine = StartCoroutine(TypewriterCoroutine(_fullMessageText, speed, sound));
@@ -425,7 +425,7 @@ namespace DialogueSystem.Core
             {
                 MessageText.text += text[i];
 
-                soundTimer += Time.deltaTime;
+                soundTimer += delay;
 
                 if (soundTimer >= soundInterval && TypewriterAudioSource != null && sound != null)
                 {

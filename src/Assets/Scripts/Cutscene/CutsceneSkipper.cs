@@ -35,6 +35,7 @@ namespace Scripts.Cutscene
 
         private bool _isSkippingAllowed;
         private bool _isCutscenePlaying;
+        private Coroutine _enableSkipCoroutine;
 
         private void Update()
         {
@@ -88,7 +89,7 @@ namespace Scripts.Cutscene
             Debug.Log($"[CutsceneSkipper] Кат-сцена запущена! Director state={Director.state}, time={Director.time}, duration={Director.duration}");
             _isCutscenePlaying = true;
             _isSkippingAllowed = false;
-            StartCoroutine(EnableSkipAfterDelay());
+            _enableSkipCoroutine = StartCoroutine(EnableSkipAfterDelay());
         }
 
         private void OnCutsceneStopped(PlayableDirector director)
@@ -96,6 +97,11 @@ namespace Scripts.Cutscene
             Debug.Log("[CutsceneSkipper] Кат-сцена остановлена");
             _isCutscenePlaying = false;
             _isSkippingAllowed = false;
+
+            if (_enableSkipCoroutine != null)
+            {
+                StopCoroutine(_enableSkipCoroutine);
+            }
         }
 
         private IEnumerator EnableSkipAfterDelay()

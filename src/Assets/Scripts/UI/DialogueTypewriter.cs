@@ -73,7 +73,7 @@ public class DialogueTypewriter : MonoBehaviour
             return;
         }
         
-        _currentTextIndex = 0;
+        ClearText();
         ShowNextText();
     }
     

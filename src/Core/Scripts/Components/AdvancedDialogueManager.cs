@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using DialogueSystem.Core;
 using TMPro;
@@ -142,7 +143,7 @@ namespace DialogueSystem.Components
             _fullMessageText = SupportWaitTags ? Regex.Replace(node.MessageText, "<wait(=[^>]*)?>", "") : node.MessageText;
             MessageText.text = "";
 
-            AudioClip sound = node.TypewriterSound ?? DefaultTypewriterSound;
+            AudioClip sound = node.TypewriterSound != null ? node.TypewriterSound : DefaultTypewriterSound;
             float speed = node.TypewriterSpeed;
 
             _typewriterCoroutine = StartCoroutine(TypewriterCoroutine(node.MessageText, speed, sound));
@@ -204,7 +205,7 @@ namespace DialogueSystem.Components
 
                 MessageText.text += currentChar;
 
-                soundTimer += Time.deltaTime;
+                soundTimer += delay;
                 if (soundTimer >= soundInterval && TypewriterAudioSource != null && sound != null)
                 {
                     TypewriterAudioSource.volume = TypewriterVolume;
@@ -251,7 +252,7 @@ namespace DialogueSystem.Components
                         if (tag.StartsWith("<wait=") && tag.EndsWith(">"))
                         {
                             string waitTimeStr = tag.Substring(6, tag.Length - 7);
-                            if (float.TryParse(waitTimeStr, out float waitTime))
+                            if (float.TryParse(waitTimeStr, NumberStyles.Float, CultureInfo.InvariantCulture, out float waitTime))
                             {
                                 yield return new WaitForSeconds(waitTime);
                             }
@@ -272,7 +273,7 @@ namespace DialogueSystem.Components
 
                 MessageText.text += currentChar;
 
-                soundTimer += Time.deltaTime;
+                soundTimer += delay;
                 if (soundTimer >= soundInterval && TypewriterAudioSource != null && sound != null)
                 {
                     TypewriterAudioSource.volume = TypewriterVolume;

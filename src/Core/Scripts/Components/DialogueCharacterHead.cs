@@ -214,7 +214,7 @@ namespace DialogueSystem.Components
             if (lookDirection != Vector3.zero)
             {
                 Quaternion targetRotation = Quaternion.LookRotation(lookDirection);
-                HeadBone.rotation = Quaternion.Slerp(HeadBone.rotation, targetRotation, RotationSpeed * Time.deltaTime);
+                HeadBone.rotation = RotationSpeed > 0f ? Quaternion.Slerp(HeadBone.rotation, targetRotation, RotationSpeed * Time.deltaTime) : targetRotation;
             }
 
             if (AddSpeakingShake && _isSpeaking)

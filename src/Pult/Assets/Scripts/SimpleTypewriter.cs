@@ -19,6 +19,8 @@ public class SimpleTypewriter : MonoBehaviour
     public AudioSource TypewriterAudioSource;
     public AudioClip TypewriterSound;
     
+    private Coroutine _typingCoroutine;
+    
     private void OnEnable()
     {
         if (TextField == null)
@@ -28,7 +30,11 @@ public class SimpleTypewriter : MonoBehaviour
         
         if (TextField != null && !string.IsNullOrEmpty(TextToType))
         {
-            StartCoroutine(TypingCoroutine());
+            if (_typingCoroutine != null)
+            {
+                StopCoroutine(_typingCoroutine);
+            }
+            _typingCoroutine = StartCoroutine(TypingCoroutine());
         }
     }
     
