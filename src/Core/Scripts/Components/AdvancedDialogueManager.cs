@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using DialogueSystem.Core;
 using TMPro;
 using UnityEngine;
@@ -87,6 +89,26 @@ namespace DialogueSystem.Components
             base.StartDialogue(dialogue);
         }
 
+        public override void StartDialogue(DialogueData dialogue, string startNodeId)
+        {
+            if (InputReferences != null)
+            {
+                InputReferences.StartListening();
+            }
+
+            if (DialogueWindow != null)
+            {
+                DialogueWindow.SetActive(true);
+            }
+
+            if (PortraitPanel != null)
+            {
+                PortraitPanel.SetActive(false);
+            }
+
+            base.StartDialogue(dialogue, startNodeId);
+        }
+
         public override void EndDialogue()
         {
             if (InputReferences != null)
@@ -117,13 +139,14 @@ namespace DialogueSystem.Components
                 return;
             }
 
-            _fullMessageText = node.MessageText;
+            // Полный текст без тегов <wait>: его показывает пропуск печати
+            _fullMessageText = SupportWaitTags ? Regex.Replace(node.MessageText, "<wait(=[^>]*)?>", "") : node.MessageText;
             MessageText.text = "";
 
-            AudioClip sound = node.TypewriterSound ?? DefaultTypewriterSound;
+            AudioClip sound = node.TypewriterSound != null ? node.TypewriterSound : DefaultTypewriterSound;
             float speed = node.TypewriterSpeed;
 
-            _typewriterCoroutine = StartCoroutine(TypewriterCoroutine(_fullMessageText, speed, sound));
+            _typewriterCoroutine = StartCoroutine(TypewriterCoroutine(node.MessageText, speed, sound));
         }
 
         private void UpdatePortrait(string speakerName)
@@ -182,7 +205,7 @@ namespace DialogueSystem.Components
 
                 MessageText.text += currentChar;
 
-                soundTimer += Time.deltaTime;
+                soundTimer += delay;
                 if (soundTimer >= soundInterval && TypewriterAudioSource != null && sound != null)
                 {
                     TypewriterAudioSource.volume = TypewriterVolume;
@@ -194,7 +217,6 @@ namespace DialogueSystem.Components
             }
 
             _isTypewriterComplete = true;
-            _typewriterCoroutine = null;
             _isSkippingTypewriter = false;
 
             if (MessageCompleteSound != null && TypewriterAudioSource != null)
@@ -204,6 +226,7 @@ namespace DialogueSystem.Components
 
             yield return new WaitForSeconds(AutoContinueDelay);
 
+            _typewriterCoroutine = null;
             _isWaitingForInput = true;
             OnMessageEnd?.Invoke(_currentNode);
 
@@ -229,7 +252,7 @@ namespace DialogueSystem.Components
                         if (tag.StartsWith("<wait=") && tag.EndsWith(">"))
                         {
                             string waitTimeStr = tag.Substring(6, tag.Length - 7);
-                            if (float.TryParse(waitTimeStr, out float waitTime))
+                            if (float.TryParse(waitTimeStr, NumberStyles.Float, CultureInfo.InvariantCulture, out float waitTime))
                             {
                                 yield return new WaitForSeconds(waitTime);
                             }
@@ -238,8 +261,11 @@ namespace DialogueSystem.Components
                         {
                             yield return new WaitForSeconds(DefaultWaitTime);
                         }
+                        else
+                        {
+                            MessageText.text += tag;
+                        }
 
-                        MessageText.text += tag;
                         i = tagEnd + 1;
                         continue;
                     }
@@ -247,7 +273,7 @@ namespace DialogueSystem.Components
 
                 MessageText.text += currentChar;
 
-                soundTimer += Time.deltaTime;
+                soundTimer += delay;
                 if (soundTimer >= soundInterval && TypewriterAudioSource != null && sound != null)
                 {
                     TypewriterAudioSource.volume = TypewriterVolume;
@@ -260,7 +286,6 @@ namespace DialogueSystem.Components
             }
 
             _isTypewriterComplete = true;
-            _typewriterCoroutine = null;
             _isSkippingTypewriter = false;
 
             if (MessageCompleteSound != null && TypewriterAudioSource != null)
@@ -270,6 +295,7 @@ namespace DialogueSystem.Components
 
             yield return new WaitForSeconds(AutoContinueDelay);
 
+            _typewriterCoroutine = null;
             _isWaitingForInput = true;
             OnMessageEnd?.Invoke(_currentNode);
 

@@ -58,6 +58,7 @@ namespace DialogueSystem.Components
         private bool _hasInitialRotation;
         private bool _isSpeaking;
         private float _shakeTimer;
+        private Quaternion _shakeOffset = Quaternion.identity;
 
         private void Awake()
         {
@@ -111,6 +112,10 @@ namespace DialogueSystem.Components
             {
                 return;
             }
+
+            // Снимаем тряску прошлого кадра, чтобы она не накапливалась
+            HeadBone.localRotation = HeadBone.localRotation * Quaternion.Inverse(_shakeOffset);
+            _shakeOffset = Quaternion.identity;
 
             if (LookAtTarget != null)
             {
@@ -209,7 +214,7 @@ namespace DialogueSystem.Components
             if (lookDirection != Vector3.zero)
             {
                 Quaternion targetRotation = Quaternion.LookRotation(lookDirection);
-                HeadBone.rotation = Quaternion.Slerp(HeadBone.rotation, targetRotation, RotationSpeed * Time.deltaTime);
+                HeadBone.rotation = RotationSpeed > 0f ? Quaternion.Slerp(HeadBone.rotation, targetRotation, RotationSpeed * Time.deltaTime) : targetRotation;
             }
 
             if (AddSpeakingShake && _isSpeaking)
@@ -231,7 +236,8 @@ namespace DialogueSystem.Components
             float shakeY = Mathf.Cos(_shakeTimer * ShakeFrequency * 0.5f) * ShakeAmplitude * 0.5f;
 
             Quaternion shakeRotation = Quaternion.Euler(shakeX, shakeY, 0);
-            HeadBone.localRotation = HeadBone.localRotation * Quaternion.Slerp(Quaternion.identity, shakeRotation, 1f - (_shakeTimer * ShakeDamping));
+            _shakeOffset = Quaternion.Slerp(Quaternion.identity, shakeRotation, 1f - (_shakeTimer * ShakeDamping));
+            HeadBone.localRotation = HeadBone.localRotation * _shakeOffset;
         }
 
         private void ReturnToDefault()
