@@ -22,7 +22,7 @@ public static partial class GameScene
         // Враги: скелет с оружием-триггером (EnemyWeaponDamage) окружает игрока и уклоняется, но не блокирует;
         // громила идёт напрямую и блокирует, его оружие без EnemyWeaponDamage бьёт через PlayerDamageReceiver
         GameObject skeleton = EnemyPrefab("Skeleton", 100f, 8f, true, 0f, 1f, true);
-        GameObject brute = EnemyPrefab("SkeletonBrute", 100f, 0.2f, false, 0.01f, 0.3f, false);
+        GameObject brute = EnemyPrefab("SkeletonBrute", 100f, 0.2f, false, 0.5f, 0.3f, false);
 
         // Точки спавна: две рабочие, одна выключена
         SpawnPoint west = SpawnPointAt("SpawnPointWest", new Vector3(-1f, 0f, -32f), true);

@@ -313,6 +313,11 @@ namespace UnityEngine
         {
             Engine.invokes.Add(new Engine.PendingInvoke { owner = this, method = methodName, due = Time.time + time });
         }
+
+        public void CancelInvoke(string methodName)
+        {
+            Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
+        }
     }
 
     public class ScriptableObject : Object

@@ -163,6 +163,23 @@ public class EnemyTests : SceneTest
     }
 
     [Fact]
+    public void StartWavesDuringAWaveIsRefused_ThePlayersDeathBetweenWavesCancelsTheNext()
+    {
+        EnterArena();
+        Waves.StartWaves();
+        Run("wait 2.1");
+        Assert.Equal(2, Enemies.Length);
+
+        foreach (EnemyStats enemy in Enemies)
+        {
+            Kill(enemy);
+        }
+        Stats.TakeDamage(1000f);
+        Run("wait 3.5");
+        Assert.DoesNotContain("Starting Wave 2", Log);
+    }
+
+    [Fact]
     public void G16_TheEnemyChasesThePlayer_DodgesAfterTwoQuickHits_PlaysItsSounds_StopsWhenDead()
     {
         Restart("Game");
@@ -187,10 +204,11 @@ public class EnemyTests : SceneTest
         Run("wait 0.1");
         health.TakeDamage(10f);
         Assert.Contains("[Skeleton(Clone)] Уклонение! Дистанция: 3", Log);
-        NavMeshAgent agent = enemy.GetComponent<NavMeshAgent>();
-        Assert.True(agent.isStopped);
+        float before = Flat(enemy.transform.position, PlayerAt);
         Assert.False(enemy.GetComponent<EnemyController>().CanAttack);
-        Run("wait 0.6");
+        Run("wait 0.4");
+        Assert.True(Flat(enemy.transform.position, PlayerAt) > before + 1f);
+        Run("wait 1");
         Assert.True(enemy.GetComponent<EnemyController>().CanAttack);
 
         Kill(enemy);
@@ -268,6 +286,7 @@ public class EnemyTests : SceneTest
         Assert.Contains("[EnemyWeapon] Нанесен урон игроку: 8", Log);
         Run("wait 0.3");
         Assert.False(weapon.activeSelf);
+        Assert.Equal(1, Count("Активирован EnemyWeaponDamage"));
         Run("wait 1.6");
         Assert.Equal(1, Count("Начал атаку"));
 
@@ -280,6 +299,18 @@ public class EnemyTests : SceneTest
         WaitFor(() => Count("Начал атаку") == 3, 3f);
         Kill(enemy);
         Assert.False(weapon.activeSelf);
+    }
+
+    [Fact]
+    public void AWeaponWithoutCooldownHurtsAgainOnTheNextSwing()
+    {
+        Restart("Game");
+        EnemyStats enemy = Spawn(0, -8f);
+        Kit.Set(enemy.GetComponent<EnemyAttack>(), "_weaponDamage", null);
+        Kit.Set(Child(enemy, "SkeletonWeapon").GetComponent<EnemyWeaponDamage>(), "_cooldown", 0f);
+        WaitFor(() => Count("Начал атаку") == 2, 8f);
+        Run("wait 0.1");
+        Assert.Equal(84f, Stats.CurrentHealth);
     }
 
     [Fact]
@@ -324,6 +355,15 @@ public class EnemyTests : SceneTest
         }
         brute.GetComponent<EnemyHealth>().TakeDamage(25f);
         Assert.Equal(75f, brute.CurrentHealth);
+    }
+
+    [Fact]
+    public void NearThePlayerABrutesBlockChanceIsRolledOnceAndNotEveryFrame()
+    {
+        Restart("Game");
+        EnemyStats[] brutes = Enumerable.Range(0, 20).Select(_ => UnityEngine.Object.Instantiate(WaveList[1].EnemyPrefab, new Vector3(0f, 0f, -4f), Quaternion.identity).GetComponent<EnemyStats>()).ToArray();
+        Run("wait 0.5");
+        Assert.InRange(brutes.Count(b => b.IsBlocking), 1, 19);
     }
 
     [Fact]
@@ -383,6 +423,22 @@ public class EnemyTests : SceneTest
         Run("wait 2");
         Assert.Equal(2, Count("PatrolGuard достиг точки 0"));
         Assert.InRange(Flat(Find("PatrolGuard").transform.position, Find("PatrolGuardPoint1").transform.position), 0f, 0.5f);
+    }
+
+    [Fact]
+    public void StopPatrolHaltsTheGuard_ResumePatrolGoesOn()
+    {
+        Restart("Game");
+        PatrolNPC patrol = Find("PatrolGuard").GetComponent<PatrolNPC>();
+        Run("wait 0.5");
+        patrol.StopPatrol();
+        Vector3 stopped = patrol.transform.position;
+        Run("wait 1");
+        Assert.Equal(stopped, patrol.transform.position);
+        Assert.Contains("Idle=True Walk=False", Host.Where("PatrolGuard"));
+        patrol.ResumePatrol();
+        Run("wait 0.5");
+        Assert.True(patrol.transform.position.z > stopped.z);
     }
 
     [Fact]
@@ -466,5 +522,26 @@ public class EnemyTests : SceneTest
         Assert.Equal(new Vector3(-36f, 0f, -6f), Find("Campfire").transform.position);
         spawner.ClearAllSpawned();
         Assert.Null(Find("Campfire"));
+    }
+
+    [Fact]
+    public void GustsGoOnAfterAManualGust_AndWhenTheWindIsTurnedBackOn()
+    {
+        Restart("Game");
+        WindController wind = Find("WindController").GetComponent<WindController>();
+        Transform crate = Find("Crate1").transform;
+        Run("wait 0.1");
+        wind.TriggerManualGust();
+        Run("wait 2");
+        float z = crate.position.z;
+        Run("wait 7");
+        Assert.True(crate.position.z < z - 0.05f);
+
+        wind.SetWindActive(false);
+        Run("wait 5");
+        z = crate.position.z;
+        wind.SetWindActive(true);
+        Run("wait 7");
+        Assert.True(crate.position.z < z - 0.05f);
     }
 }

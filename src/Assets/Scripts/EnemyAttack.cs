@@ -141,7 +141,7 @@ public sealed class EnemyAttack : MonoBehaviour
         // Момент хита - через фиксированное время после начала атаки
         float hitTime = 0.2f;
 
-        if (_currentAttackTime >= hitTime && _currentAttackTime < hitTime + Time.deltaTime * 2)
+        if (_currentAttackTime >= hitTime && _currentAttackTime < hitTime + Time.deltaTime)
         {
             // Момент хита
             OnAttackHit?.Invoke();

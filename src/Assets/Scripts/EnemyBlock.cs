@@ -121,6 +121,11 @@ public sealed class EnemyBlock : MonoBehaviour
         {
             StartBlock();
         }
+        else
+        {
+            // Шанс не выпал - следующая попытка после кулдауна
+            _cooldownTimer = _blockCooldown;
+        }
     }
 
     private void StartBlock()

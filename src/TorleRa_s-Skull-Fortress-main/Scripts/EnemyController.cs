@@ -365,7 +365,7 @@ public sealed class EnemyController : MonoBehaviour
 
         _isDodging = true;
         _dodgeTimer = _dodgeDuration;
-        _navMeshAgent.isStopped = true;
+        _navMeshAgent.isStopped = false;
 
         Vector3 playerDirection = transform.position - _player.position;
         playerDirection.y = 0;

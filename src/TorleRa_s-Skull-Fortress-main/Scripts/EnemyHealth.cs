@@ -15,7 +15,7 @@ public class EnemyHealth : MonoBehaviour
     private bool _canAttackPlayer = true;
 
     public float MaxHealth => _enemyStats != null ? _enemyStats.MaxHealth : _maxHealth;
-    public float CurrentHealth => _enemyStats != null ? _enemyStats.CurrentHealth : 0f;
+    public float CurrentHealth => _enemyStats != null ? _enemyStats.CurrentHealth : _maxHealth;
     public float AttackDamage => _attackDamage;
 
     private void Awake()
@@ -28,7 +28,7 @@ public class EnemyHealth : MonoBehaviour
 
     private void Update()
     {
-        if (_attackTimer > 0)
+        if (!_canAttackPlayer)
         {
             _attackTimer -= Time.deltaTime;
             if (_attackTimer <= 0)

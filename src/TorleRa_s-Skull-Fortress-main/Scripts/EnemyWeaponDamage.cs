@@ -16,7 +16,10 @@ public sealed class EnemyWeaponDamage : MonoBehaviour
 
     private void Awake()
     {
-        gameObject.tag = _enemyWeaponTag;
+        if (_useTag)
+        {
+            gameObject.tag = _enemyWeaponTag;
+        }
 
         Collider col = GetComponent<Collider>();
         if (col != null)
@@ -27,7 +30,7 @@ public sealed class EnemyWeaponDamage : MonoBehaviour
 
     private void Update()
     {
-        if (_cooldownTimer > 0)
+        if (!_canDamage)
         {
             _cooldownTimer -= Time.deltaTime;
             if (_cooldownTimer <= 0)

@@ -185,14 +185,21 @@ public class WindController : MonoBehaviour
         {
             if (rb != null && rb.gameObject.activeInHierarchy)
             {
-                rb.AddForce(worldDirection * force, ForceMode.Force);
+                // Импульс силы за кадр: толчок не зависит от частоты кадров
+                rb.AddForce(worldDirection * force * Time.deltaTime, ForceMode.Impulse);
             }
         }
     }
     
     public void SetWindActive(bool active)
     {
+        bool wasActive = _isWindActive;
         _isWindActive = active;
+        if (active && !wasActive && _windCoroutine != null)
+        {
+            StopCoroutine(_windCoroutine);
+            _windCoroutine = StartCoroutine(WindCycle());
+        }
     }
     
     public void TriggerManualGust()
@@ -200,6 +207,7 @@ public class WindController : MonoBehaviour
         if (_windCoroutine != null)
         {
             StopCoroutine(_windCoroutine);
+            _windCoroutine = StartCoroutine(WindCycle());
         }
         StartCoroutine(TriggerGust());
     }

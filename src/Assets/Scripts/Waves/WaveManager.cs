@@ -90,6 +90,12 @@ public class WaveManager : MonoBehaviour
             return;
         }
         
+        if (_isWaveActive)
+        {
+            Debug.LogWarning("[WaveManager] Cannot start waves while current wave is active!");
+            return;
+        }
+        
         _currentWaveIndex = -1;
         StartNextWave();
     }
@@ -312,6 +318,7 @@ public class WaveManager : MonoBehaviour
     {
         _isWaveActive = false;
         _spawnTimer = 0f;
+        CancelInvoke(nameof(StartNextWave));
         
         // Убираем всех активных врагов
         foreach (GameObject enemy in _activeEnemies)

@@ -48,7 +48,8 @@ public class PatrolNPC : MonoBehaviour
         Idle,
         Walk,
         Waiting,
-        MarchStop
+        MarchStop,
+        Stopped
     }
 
     private void Awake()
@@ -84,12 +85,14 @@ public class PatrolNPC : MonoBehaviour
         if (navMeshAgent == null)
         {
             Debug.LogError($"[PatrolNPC] На объекте {gameObject.name} нет NavMeshAgent!");
+            enabled = false;
             return;
         }
 
         if (!navMeshAgent.enabled)
         {
             Debug.LogError($"[PatrolNPC] На объекте {gameObject.name} NavMeshAgent отключён!");
+            enabled = false;
             return;
         }
 
@@ -298,7 +301,8 @@ public class PatrolNPC : MonoBehaviour
 
     public void StopPatrol()
     {
-        currentState = PatrolState.Idle;
+        currentState = PatrolState.Stopped;
+        SetAnimation(idleAnimParam);
         
         if (navMeshAgent != null)
         {
