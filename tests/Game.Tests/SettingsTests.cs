@@ -47,7 +47,7 @@ public class SettingsTests : SceneTest
     public void SilenceAtZeroSensitivityClampedAndResetRestoresTheDefaults()
     {
         OpenSettings();
-        Run("slider SFXSlider 0\nslider SensitivitySlider 50\ntoggle FullscreenToggle off");
+        Run("slider SFXSlider 0\nslider SensitivitySlider 50\ntoggle FullscreenToggle off\nclick JumpKey\nwait 0.1\ntap <Keyboard>/k\nwait 0.2");
         Assert.Equal(-80f, MixerDb("SFXVolume"));
         Assert.Equal("0%", Text("SFXText"));
         Assert.Equal("10.0", Text("SensitivityText"));
@@ -57,6 +57,7 @@ public class SettingsTests : SceneTest
         Assert.Equal(-3.1f, MixerDb("SFXVolume"), 1);
         Assert.True(Screen.fullScreen);
         Assert.Equal(0.2f, GameSettingsManager.Instance.GetMouseSensitivity());
+        Assert.Equal("<Keyboard>/space", Effective("Player/Jump", 0));
     }
 
     [Fact]
@@ -65,7 +66,7 @@ public class SettingsTests : SceneTest
         OpenSettings();
         Run("click BackwardKey\nwait 0.1");
         Assert.True(Find("RebindPanel").activeSelf);
-        Assert.Contains("Move/down", Text("RebindText"));
+        Assert.Contains("Назад", Text("RebindText"));
 
         Run("tap <Keyboard>/e\nwait 0.1");
         Assert.False(Find("RebindPanel").activeSelf);
@@ -126,6 +127,17 @@ public class SettingsTests : SceneTest
     }
 
     [Fact]
+    public void AKeyButtonNamedForNoMovePartDoesNotBlockFurtherRebinding()
+    {
+        Restart(null);
+        Host.RegisterScene("MenuWithDefaultNames", () => { MenuScene.Build(); Find("MenuManager").GetComponent<MenuManager>().MoveForwardAction = "Move/Forward"; });
+        Host.LoadScene("MenuWithDefaultNames");
+        Run("wait 6\nclick SettingsButton\nwait 0.4\nclick ForwardKey\nwait 0.1\ntap <Keyboard>/k\nwait 0.1\nclick JumpKey\nwait 0.1\ntap <Keyboard>/k\nwait 0.2");
+        Assert.False(Find("RebindPanel").activeSelf);
+        Assert.Equal("<Keyboard>/k", Effective("Player/Jump", 0));
+    }
+
+    [Fact]
     public void MenuCameraTurnsTowardTheCursorWithinItsLimits()
     {
         Restart("Menu");
@@ -137,6 +149,13 @@ public class SettingsTests : SceneTest
         Run("set <Mouse>/position 960 0\nwait 1");
         Assert.True(camera.eulerAngles.y < 0.05f || camera.eulerAngles.y > 359.95f);
         Assert.Equal(4.5f, camera.eulerAngles.x, 1);
+
+        Restart("Menu");
+        camera = Find("Main Camera").transform;
+        camera.rotation = Quaternion.Euler(350f, 90f, 0f);
+        Run("set <Mouse>/position 960 540\nwait 1");
+        Assert.Equal(90f, camera.eulerAngles.y, 1);
+        Assert.Equal(350f, camera.eulerAngles.x, 1);
     }
 
     [Fact]

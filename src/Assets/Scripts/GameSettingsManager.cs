@@ -65,6 +65,17 @@ public class GameSettingsManager : MonoBehaviour
         LoadAllSettings();
     }
 
+    private void Start()
+    {
+        // AudioMixer не принимает значения, заданные в Awake, поэтому громкость применяем ещё раз здесь
+        if (AudioMixer != null)
+        {
+            SetMusicVolume(GetMusicVolume());
+            SetSFXVolume(GetSFXVolume());
+            SetVoiceVolume(GetVoiceVolume());
+        }
+    }
+
     #region Audio Methods
 
     /// <summary>
@@ -324,6 +335,17 @@ public class GameSettingsManager : MonoBehaviour
     public void ResetToDefaults()
     {
         PlayerPrefs.DeleteAll();
+
+        // Снимаем переназначения клавиш: сохранённых больше нет, возвращаем управление по умолчанию
+        InputActionMap actionMap = InputActionAsset != null ? InputActionAsset.FindActionMap(ActionMapName) : null;
+        if (actionMap != null)
+        {
+            foreach (InputAction action in actionMap.actions)
+            {
+                action.RemoveAllBindingOverrides();
+            }
+        }
+
         LoadAllSettings();
         Debug.Log("[GameSettingsManager] Настройки сброшены к значениям по умолчанию");
     }

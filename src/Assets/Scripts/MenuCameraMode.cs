@@ -17,10 +17,11 @@ public class MenuCameraMode : MonoBehaviour
     [SerializeField] private float _minRollAngle = -15f;
     [SerializeField] private float _maxRollAngle = 15f;
 
-    // Текущие углы
+    // Текущие углы (относительно начального поворота камеры)
     private float _verticalRotation;
     private float _horizontalRotation;
     private float _rollRotation;
+    private Quaternion _startRotation;
     private Quaternion _targetRotation;
 
     void Awake()
@@ -35,11 +36,7 @@ public class MenuCameraMode : MonoBehaviour
     void Start()
     {
         _targetRotation = transform.rotation;
-
-        Vector3 euler = transform.rotation.eulerAngles;
-        _horizontalRotation = euler.y;
-        _verticalRotation = euler.x;
-        _rollRotation = euler.z;
+        _startRotation = transform.rotation;
     }
 
     void Update()
@@ -69,7 +66,12 @@ public class MenuCameraMode : MonoBehaviour
         _verticalRotation = Mathf.Clamp(_verticalRotation, _minVerticalAngle, _maxVerticalAngle);
         _rollRotation = Mathf.Clamp(_rollRotation, _minRollAngle, _maxRollAngle);
 
-        _targetRotation = Quaternion.Euler(_verticalRotation, _horizontalRotation, _rollRotation);
+        _targetRotation = _startRotation * Quaternion.Euler(_verticalRotation, _horizontalRotation, _rollRotation);
         transform.rotation = _targetRotation;
+    }
+
+    void OnDestroy()
+    {
+        _mousePositionAction.Disable();
     }
 }

@@ -79,7 +79,11 @@ public class SceneLoader : MonoBehaviour
     public void ReloadScene()
     {
         var currentScene = SceneManager.GetActiveScene();
+        // Перезагрузка заменяет сцену, а не добавляет её копию
+        bool loadAdditive = LoadAdditive;
+        LoadAdditive = false;
         LoadSceneByName(currentScene.name);
+        LoadAdditive = loadAdditive;
     }
     
     /// <summary>

@@ -616,7 +616,7 @@ public class MenuManager : MonoBehaviour
             {
                 string[] parts = actionName.Split('/');
                 string parentAction = parts[0];
-                string compositeName = parts[1];
+                string compositeName = parts[parts.Length - 1];
                 
                 InputAction parent = _inputActionMap.FindAction(parentAction);
                 if (parent != null)
@@ -667,7 +667,7 @@ public class MenuManager : MonoBehaviour
         {
             string[] parts = actionName.Split('/');
             string parentAction = parts[0];
-            string compositeName = parts[1];
+            string compositeName = parts[parts.Length - 1];
             
             InputAction parent = _inputActionMap.FindAction(parentAction);
             if (parent == null) return;
@@ -725,7 +725,7 @@ public class MenuManager : MonoBehaviour
     
     private void UpdateManualRebinding()
     {
-        if (!_isRebinding || _currentRebindingBindingIndex < 0) return;
+        if (!_isRebinding || _currentRebindingCompositeName == null) return;
         
         // Таймаут
         if (Time.time > _rebindTimeout)
@@ -755,7 +755,8 @@ public class MenuManager : MonoBehaviour
                 
                 if (key.wasPressedThisFrame)
                 {
-                    string keyPath = key.path;
+                    // Путь в форме биндинга (<Keyboard>/k), а не путь контрола (/Keyboard/k), чтобы сравнивать с биндингами других действий
+                    string keyPath = "<Keyboard>/" + key.path.Substring(key.path.LastIndexOf('/') + 1);
                     Debug.Log($"[MenuManager] Назначена клавиша: {keyPath}");
                     
                     CompleteManualRebinding(keyPath);
@@ -930,12 +931,12 @@ public class MenuManager : MonoBehaviour
     {
         switch (actionName)
         {
-            case "Move/WASD/Up": return "Вперёд";
-            case "Move/WASD/Down": return "Назад";
-            case "Move/WASD/Left": return "Влево";
-            case "Move/WASD/Right": return "Вправо";
+            case var _ when actionName == MoveForwardAction: return "Вперёд";
+            case var _ when actionName == MoveBackwardAction: return "Назад";
+            case var _ when actionName == MoveLeftAction: return "Влево";
+            case var _ when actionName == MoveRightAction: return "Вправо";
             case "Interact": return "Взаимодействие";
-            case "TaskHidden": return "Подсказки";
+            case var _ when actionName == ToggleHintsAction: return "Подсказки";
             case "Block": return "Блок";
             case "MainAttack": return "Основной удар";
             case "SecondaryAttack": return "Доп. удар";
@@ -1271,7 +1272,7 @@ public class MenuManager : MonoBehaviour
     private void Update()
     {
         // Обработка переназначения управления
-        if (_isRebinding && _currentRebindingBindingIndex >= 0)
+        if (_isRebinding && _currentRebindingCompositeName != null)
         {
             UpdateManualRebinding();
         }
