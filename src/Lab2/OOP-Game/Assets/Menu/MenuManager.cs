@@ -970,12 +970,14 @@ public class MenuManager : MonoBehaviour
         _currentRebindingText = null;
         _currentRebindingCompositeName = null;
         _currentRebindingBindingIndex = -1;
+        operation.Dispose();
     }
 
     private void OnRebindCancel(InputActionRebindingExtensions.RebindingOperation operation)
     {
         // Звук отмены воспроизводится в CancelRebinding
         CancelRebinding();
+        operation.Dispose();
     }
     
     private void CancelRebinding()
