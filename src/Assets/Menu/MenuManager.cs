@@ -709,7 +709,7 @@ public class MenuManager : MonoBehaviour
             
             ShowRebindPanel(actionName);
             
-            var rebinding = action.PerformInteractiveRebinding()
+            action.PerformInteractiveRebinding()
                 .OnComplete(operation => OnRebindComplete(operation))
                 .OnCancel(operation => OnRebindCancel(operation))
                 .WithCancelingThrough("<Keyboard>/escape")

@@ -51,11 +51,11 @@ public sealed class DodgeSystem : MonoBehaviour
         if (_inputActions == null)
             return;
 
-        var mapper = _inputActions.FindActionMap("Player", false);
-        if (mapper != null)
+        var playerMap = _inputActions.FindActionMap("Player", false);
+        if (playerMap != null)
         {
-            _moveAction = mapper.FindAction("Move", false);
-            _sprintAction = mapper.FindAction("Sprint", false);
+            _moveAction = playerMap.FindAction("Move", false);
+            _sprintAction = playerMap.FindAction("Sprint", false);
         }
     }
 

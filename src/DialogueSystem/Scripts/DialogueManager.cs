@@ -84,7 +84,7 @@ namespace DialogueSystem.Core
         public virtual void StartDialogue(DialogueData dialogue)
         {
             // КРИТИЧНО: Проверка, что объект не уничтожен перед обращением к Unity API
-            if (this == null || (MonoBehaviour)this == null)
+            if (this == null)
             {
                 return;
             }
@@ -280,7 +280,7 @@ namespace DialogueSystem.Core
         public virtual void EndDialogue()
         {
             // КРИТИЧНО: Проверка, что объект не уничтожен перед обращением к Unity API
-            if (this == null || (MonoBehaviour)this == null)
+            if (this == null)
             {
                 return;
             }
@@ -410,9 +410,8 @@ namespace DialogueSystem.Core
 
             // Получаем звук печати
             AudioClip sound = node.TypewriterSound != null ? node.TypewriterSound : DefaultTypewriterSound;
-            float speed = node.TypewriterSpeed;
 
-            _typewriterCoroutine = StartCoroutine(TypewriterCoroutine(_fullMessageText, speed, sound));
+            _typewriterCoroutine = StartCoroutine(TypewriterCoroutine(_fullMessageText, node.TypewriterSpeed, sound));
         }
 
         protected virtual System.Collections.IEnumerator TypewriterCoroutine(string text, float lettersPerSecond, AudioClip sound)

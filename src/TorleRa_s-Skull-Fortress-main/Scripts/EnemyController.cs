@@ -371,8 +371,8 @@ public sealed class EnemyController : MonoBehaviour
         playerDirection.y = 0;
         playerDirection.Normalize();
 
-        Vector3 dodgeDirection = transform.position + playerDirection * _dodgeDistance;
-        _navMeshAgent.SetDestination(dodgeDirection);
+        Vector3 dodgeTarget = transform.position + playerDirection * _dodgeDistance;
+        _navMeshAgent.SetDestination(dodgeTarget);
 
         Debug.Log($"[{gameObject.name}] Уклонение! Дистанция: {_dodgeDistance}");
     }

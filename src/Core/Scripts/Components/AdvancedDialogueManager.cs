@@ -144,9 +144,8 @@ namespace DialogueSystem.Components
             MessageText.text = "";
 
             AudioClip sound = node.TypewriterSound != null ? node.TypewriterSound : DefaultTypewriterSound;
-            float speed = node.TypewriterSpeed;
 
-            _typewriterCoroutine = StartCoroutine(TypewriterCoroutine(node.MessageText, speed, sound));
+            _typewriterCoroutine = StartCoroutine(TypewriterCoroutine(node.MessageText, node.TypewriterSpeed, sound));
         }
 
         private void UpdatePortrait(string speakerName)
